@@ -1,0 +1,659 @@
+using System;
+using System.Data;
+using System.Data.SqlClient;
+using System.Reflection;
+using System.Collections.Generic;
+using System.Text;
+using System.Data.Common;
+using System.Web;
+namespace Moon.Orm
+{
+	/// <summary>
+	/// SQLServer数据库帮助类
+	/// </summary>
+	public class MSSQL : DB
+	{
+		public MSSQL(string connectionString)
+		{
+			this.ConnectionString = connectionString;
+			base.DBType = DatabasesType.MSSQL;
+		}
+		public override string ToSafeString(string str)
+		{
+			return string.IsNullOrEmpty(str) ? str : str.Replace("--", string.Empty).Replace(";", string.Empty).Replace("'", "''").Replace("<", "&lt;");
+		}
+		public override string ToSimplieSafe(string str)
+		{
+			return string.IsNullOrEmpty(str) ? str : str.Replace("--", string.Empty);
+		}        
+		#region 实现抽象方法
+		public override DbCommand GetProcDbCommand(string procName)
+		{
+			SqlConnection sqlConnection = (SqlConnection)this.GetDbConnection();
+			SqlCommand sqlCommand = new SqlCommand();
+			sqlCommand.CommandText = procName;
+			sqlCommand.CommandType = CommandType.StoredProcedure;
+			sqlCommand.Connection = sqlConnection;
+			return sqlCommand;
+		}
+		public override List<T> GetPagedListDesc<T>(int startIndex, int endIndex, Field primaryKey, Field condition)
+		{
+			string arg = "SELECT COUNT(*)  FROM " + primaryKey.TableName + " WHERE " + base.WhereChecker.ToSafeString(condition.WhereContent);
+			long num = Convert.ToInt64(this.GetFirstData(arg));
+			long num2 = num - (long)startIndex + 1L;
+			long num3 = num - (long)endIndex + 1L;
+			string memberName = "Select Top " + (endIndex - startIndex + 1) + " Rows Between " + num2 + " * From " + primaryKey.TableName + " Where " + condition.WhereContent + " Order By " + primaryKey.FieldName + ", " + primaryKey.TableName + "." + primaryKey.FieldName + " Desc";
+			DBFactory.CurrentSql = memberName;
+			DbDataReader dbDataReader = this.GetDbDataReader(memberName);
+			List<T> list = new List<T>();
+			while (dbDataReader.Read())
+			{
+				T item = MoonFastInvoker<T>.GetTFrom(dbDataReader);
+				list.Add(item);
+			}
+			dbDataReader.Close();
+			return list;
+		}
+		public override List<T> GetPagedListDesc<T>(int startIndex, int endIndex, Field primaryKey, string sqlsForTempTable)
+		{
+			string str = "Select Count(*)from " + sqlsForTempTable + " temp";
+			long num = Convert.ToInt64(this.GetFirstData(str));
+			long num2 = num - (long)startIndex + 1L;
+			long num3 = num - (long)endIndex + 1L;
+			string str2 = "Select Top " + (endIndex - startIndex + 1) + " Rows Between " + num2 + "temp.* From (" + sqlsForTempTable + ") as temp  Order By temp." + primaryKey.FieldName + " Desc";
+			DBFactory.CurrentSql = str2;
+			DbDataReader dbDataReader = this.GetDbDataReader(str2);
+			List<T> list = new List<T>();
+			while (dbDataReader.Read())
+			{
+				T item = MoonFastInvoker<T>.GetTFrom(dbDataReader);
+			    list.Add(item);
+			}
+			dbDataReader.Close();
+			return list;
+		}
+		public override List<T> GetWebPagedListDesc<T>(Field primaryKey, Field condition, long sumcount)
+		{
+			HttpRequest request = HttpContext.Current.Request;
+			int num = int.Parse(request.QueryString["pagestart"]);
+			int num2 = int.Parse(request.QueryString["pageend"]);
+			long num3 = sumcount - (long)num + 1L;
+			long num4 = sumcount - (long)num2 + 1L;
+			string memberName = "Select Top " + (num2 - num + 1) + " Rows Between " + num3 + " * From " + primaryKey.TableName + " Where " + condition.WhereContent + " Order By " + primaryKey.FieldName + ", " + primaryKey.TableName + "." + primaryKey.FieldName + " Desc";
+			DBFactory.CurrentSql = memberName;
+			DbDataReader dbDataReader = this.GetDbDataReader(memberName);
+			List<T> list = new List<T>();
+			while (dbDataReader.Read())
+			{
+				T item = MoonFastInvoker<T>.GetTFrom(dbDataReader);
+				list.Add(item);
+			}
+			dbDataReader.Close();
+			return list;
+		}
+		public override List<T> GetWebPagedListDesc<T>(Field primaryKey, Field condition)
+		{
+			HttpRequest request = HttpContext.Current.Request;
+			List<T> result;
+			if (!string.IsNullOrEmpty(request.QueryString["sumcount"]))
+			{
+				long sumcount = long.Parse(request.QueryString["sumcount"]);
+				result = this.GetWebPagedListDesc<T>(primaryKey, condition, sumcount);
+			}
+			else
+			{
+				int num = int.Parse(request.QueryString["pagestart"]);
+				int num2 = int.Parse(request.QueryString["pageend"]);
+				result = this.GetPagedListDesc<T>(num, num2, primaryKey, condition);
+			}
+			return result;
+		}
+		public override object GetFirstData(string cmdString)
+		{
+			DBFactory.CurrentSql = cmdString;
+			DbCommand dbCommand = this.GetDbCommand(cmdString);
+			dbCommand.Connection.Open();
+			object result = dbCommand.ExecuteScalar();
+			dbCommand.Connection.Close();
+			return result;
+		}
+		public override object ExecuteSqlByParameters(Dictionary<string, object> parameters, string sql, bool startTransaction, int type)
+		{
+			object obj = null;
+			if (parameters == null || parameters.Count == 0)
+			{
+				throw new ArgumentException("不接受空parameters");
+			}
+			if (type == 1)
+			{
+				sql += ";select @@Identity";
+			}
+			SqlCommand sqlCommand = (SqlCommand)this.GetDbCommand(sql);
+			int num = 1;
+			foreach (KeyValuePair<string, object> current in parameters)
+			{
+				sqlCommand.Parameters.AddWithValue("@P" + num, current.Value);
+				num++;
+			}
+			if (sqlCommand.Connection.State == ConnectionState.Closed)
+			{
+				sqlCommand.Connection.Open();
+			}
+			if (!startTransaction)
+			{
+				obj = sqlCommand.ExecuteScalar();
+				sqlCommand.Connection.Close();
+			}
+			else
+			{
+				SqlTransaction sqlTransaction = sqlCommand.Connection.BeginTransaction();
+				sqlCommand.Transaction = sqlTransaction;
+				try
+				{
+					obj = sqlCommand.ExecuteScalar();
+					sqlTransaction.Commit();
+				}
+				catch (InvalidOperationException)
+				{
+					sqlTransaction.Rollback();
+					throw new InvalidOperationException("最新插入执行后的插入事务提交出错");
+				}
+				finally
+				{
+					sqlCommand.Connection.Close();
+				}
+			}
+			return obj;
+		}
+		public override DbDataReader GetDbDataReader(string cmdString)
+		{
+			DbCommand dbCommand = this.GetDbCommand(cmdString);
+			dbCommand.Connection.Open();
+			return dbCommand.ExecuteReader(CommandBehavior.CloseConnection);
+		}
+		public override DbDataReader GetDbDataReader(string cmdString, DbConnection conn)
+		{
+			DbCommand dbCommand = this.GetDbCommand(cmdString, conn);
+			return dbCommand.ExecuteReader();
+		}
+		public override DbConnection GetDbConnection()
+		{
+			return new SqlConnection(this.ConnectionString);
+		}
+		public override DbConnection GetOpenDbConnection()
+		{
+			DbConnection dbConnection = new SqlConnection(this.ConnectionString);
+			dbConnection.Open();
+			return dbConnection;
+		}
+		public override DbCommand GetDbCommand(string cmdString)
+		{
+			return new SqlCommand(cmdString, (SqlConnection)this.GetDbConnection());
+		}
+		public override DataView GetDataView(string cmdString, string RowFilter, string Sort, DataViewRowState RowState)
+		{
+			return new DataView(this.GetDataTable(cmdString), RowFilter, Sort, RowState);
+		}
+		public override DataTable GetDataTable(string cmdString)
+		{
+			return this.GetDataSet(cmdString).Tables[0];
+		}
+		public override DataSet GetDataSet(string cmdString)
+		{
+			SqlCommand sqlCommand = (SqlCommand)this.GetDbCommand(cmdString);
+			sqlCommand.Connection.Open();
+			SqlDataAdapter sqlDataAdapter = new SqlDataAdapter(sqlCommand);
+			sqlDataAdapter.SelectCommand = sqlCommand;
+			DataSet dataSet = new DataSet();
+			sqlDataAdapter.Fill(dataSet);
+			sqlCommand.Connection.Close();
+			return dataSet;
+		}
+		public override int ExecuteProc(string procName, Queue<DbParameter> parameters)
+		{
+			SqlCommand sqlCommand = (SqlCommand)this.GetProcDbCommand(procName);
+			int result = -1;
+			if (parameters != null && parameters.Count > 0)
+			{
+				foreach (DbParameter current in parameters)
+				{
+					sqlCommand.Parameters.AddWithValue(current.ParameterName, current.Value);
+				}
+			}
+			if (sqlCommand.Connection.State == ConnectionState.Closed)
+			{
+				sqlCommand.Connection.Open();
+			}
+			result = sqlCommand.ExecuteNonQuery();
+			sqlCommand.Connection.Close();
+			return result;
+		}
+		public override int ExecuteOneSql(string cmdString)
+		{
+			DbCommand dbCommand = this.GetDbCommand(cmdString);
+			dbCommand.Connection.Open();
+			int result = dbCommand.ExecuteNonQuery();
+			dbCommand.Connection.Close();
+			return result;
+		}
+		public override DbCommand GetDbCommand(string cmdString, DbConnection conn)
+		{
+			return new SqlCommand(cmdString, (SqlConnection)conn);
+		}
+		public override List<T> GetWebPagedListDesc<T>(Field primaryKey, Field condition, long sumcount, DbConnection conn)
+		{
+			HttpRequest request = HttpContext.Current.Request;
+			int num = int.Parse(request.QueryString["pagestart"]);
+			int num2 = int.Parse(request.QueryString["pageend"]);
+			long num3 = sumcount - (long)num + 1L;
+			long num4 = sumcount - (long)num2 + 1L;
+			string memberName = "Select Top " + (num2 - num + 1) + " Rows Between " + num3 + " * From " + primaryKey.TableName + " Where " + condition.WhereContent + " Order By " + primaryKey.FieldName + ", " + primaryKey.TableName + "." + primaryKey.FieldName + " Desc";
+			DBFactory.CurrentSql = memberName;
+			DbDataReader dbDataReader = this.GetDbDataReader(memberName, conn);
+			List<T> list = new List<T>();
+		    while (dbDataReader.Read())
+		    {
+		        T item = MoonFastInvoker<T>.GetTFrom(dbDataReader);
+		        list.Add(item);
+		    }
+			dbDataReader.Close();
+			return list;
+		}
+		public override List<T> GetWebPagedListDesc<T>(Field primaryKey, Field condition, DbConnection conn)
+		{
+			HttpRequest request = HttpContext.Current.Request;
+			List<T> result;
+			if (!string.IsNullOrEmpty(request.QueryString["sumcount"]))
+			{
+				long sumcount = long.Parse(request.QueryString["sumcount"]);
+				result = this.GetWebPagedListDesc<T>(primaryKey, condition, sumcount, conn);
+			}
+			else
+			{
+				int num = int.Parse(request.QueryString["pagestart"]);
+				int num2 = int.Parse(request.QueryString["pageend"]);
+				result = this.GetPagedListDesc<T>(num, num2, primaryKey, condition, conn);
+			}
+			return result;
+		}
+		public override DbCommand GetProcDbCommand(string procName, DbConnection conn)
+		{
+			SqlConnection sqlConnection = (SqlConnection)conn;
+			SqlCommand sqlCommand = new SqlCommand();
+			sqlCommand.CommandText = procName;
+			sqlCommand.CommandType = CommandType.StoredProcedure;
+			sqlCommand.Connection = sqlConnection;
+			return sqlCommand;
+		}
+		public override List<T> GetPagedListDesc<T>(int startIndex, int endIndex, Field primaryKey, string sqlsForTempTable, DbConnection conn)
+		{
+			string str = "Select Count(*)from " + sqlsForTempTable + " temp";
+			long num = Convert.ToInt64(this.GetFirstData(str, conn));
+			long num2 = num - (long)startIndex + 1L;
+			long num3 = num - (long)endIndex + 1L;
+			string str2 = "Select Top " + (endIndex - startIndex + 1) + " Rows Between " + num2 + "temp.* From (" + sqlsForTempTable + ") as temp  Order By temp." + primaryKey.FieldName +" Desc";
+			DBFactory.CurrentSql = str2;
+			DbDataReader dbDataReader = this.GetDbDataReader(str2, conn);
+			List<T> list = new List<T>();
+			while (dbDataReader.Read())
+			{
+				T item = MoonFastInvoker<T>.GetTFrom(dbDataReader);
+				list.Add(item);
+			}
+			dbDataReader.Close();
+			return list;
+		}
+		public override List<T> GetPagedListDesc<T>(int startIndex, int endIndex, Field primaryKey, Field condition, DbConnection conn)
+		{
+			string arg = "SELECT COUNT(*)  FROM " + primaryKey.TableName + " WHERE " + base.WhereChecker.ToSafeString(condition.WhereContent);
+			long num = Convert.ToInt64(this.GetFirstData(arg, conn));
+			long num2 = num - (long)startIndex + 1L;
+			long num3 = num - (long)endIndex + 1L;
+			string memberName = "Select Top " + (endIndex - startIndex + 1) + " Rows Between " + num2 + " * From " + primaryKey.TableName + " Where " + condition.WhereContent + " Order By " + primaryKey.FieldName + ", " + primaryKey.TableName + "." + primaryKey.FieldName + " Desc";
+			DBFactory.CurrentSql = memberName;
+			DbDataReader dbDataReader = this.GetDbDataReader(memberName, conn);
+			List<T> list = new List<T>();
+			while (dbDataReader.Read())
+			{
+				T item = MoonFastInvoker<T>.GetTFrom(dbDataReader);
+				list.Add(item);
+			}
+			dbDataReader.Close();
+			return list;
+		}
+		public override object GetFirstData(string cmdString, DbConnection conn)
+		{
+			DBFactory.CurrentSql = cmdString;
+			DbCommand dbCommand = this.GetDbCommand(cmdString, conn);
+			if (dbCommand.Connection.State == ConnectionState.Closed)
+			{
+				dbCommand.Connection.Open();
+			}
+			object result = dbCommand.ExecuteScalar();
+			return result;
+		}
+		public override DataView GetDataView(string cmdString, string RowFilter, string Sort, DataViewRowState RowState, DbConnection conn)
+		{
+			return new DataView(this.GetDataTable(cmdString, conn), RowFilter, Sort, RowState);
+		}
+		public override DataTable GetDataTable(string cmdString, DbConnection conn)
+		{
+			return this.GetDataSet(cmdString, conn).Tables[0];
+		}
+		public override DataSet GetDataSet(string cmdString, DbConnection conn)
+		{
+			SqlCommand sqlCommand = (SqlCommand)this.GetDbCommand(cmdString, conn);
+			if (sqlCommand.Connection.State == ConnectionState.Closed)
+			{
+				sqlCommand.Connection.Open();
+			}
+			SqlDataAdapter sqlDataAdapter = new SqlDataAdapter(sqlCommand);
+			sqlDataAdapter.SelectCommand = sqlCommand;
+			DataSet dataSet = new DataSet();
+			sqlDataAdapter.Fill(dataSet);
+			return dataSet;
+		}
+		public override DataSet GetDataSet(string cmdString, DbTransaction dbtransation)
+		{
+			SqlCommand sqlCommand = (SqlCommand)this.GetDbCommand(cmdString, dbtransation.Connection);
+			if (sqlCommand.Connection.State == ConnectionState.Closed)
+			{
+				sqlCommand.Connection.Open();
+			}
+			sqlCommand.Transaction = (dbtransation as SqlTransaction);
+			SqlDataAdapter sqlDataAdapter = new SqlDataAdapter(sqlCommand);
+			sqlDataAdapter.SelectCommand = sqlCommand;
+			DataSet dataSet = new DataSet();
+			sqlDataAdapter.Fill(dataSet);
+			return dataSet;
+		}
+		public override object ExecuteSqlByParameters(Dictionary<string, object> parameters, string sql, DbConnection conn, int type)
+		{
+			object obj = null;
+			if (parameters == null || parameters.Count == 0)
+			{
+				throw new ArgumentException("不接受空parameters");
+			}
+			if (type == 1)
+			{
+				sql += ";select @@Identity";
+			}
+			SqlCommand sqlCommand = (SqlCommand)this.GetDbCommand(sql, conn);
+			int num = 1;
+			foreach (KeyValuePair<string, object> current in parameters)
+			{
+				sqlCommand.Parameters.AddWithValue("@P" + num, current.Value);
+				num++;
+			}
+			if (sqlCommand.Connection.State == ConnectionState.Closed)
+			{
+				sqlCommand.Connection.Open();
+			}
+			obj = sqlCommand.ExecuteScalar();
+			return obj;
+		}
+		public override object ExecuteSqlByParameters(Dictionary<string, object> parameters, string sql, DbTransaction tran, int type)
+		{
+			object obj = null;
+			if (parameters == null || parameters.Count == 0)
+			{
+				throw new ArgumentException("不接受空parameters");
+			}
+			if (type == 1)
+			{
+				sql += ";select @@Identity";
+			}
+			SqlCommand sqlCommand = (SqlCommand)this.GetDbCommand(sql, tran.Connection);
+			int num = 1;
+			foreach (KeyValuePair<string, object> current in parameters)
+			{
+				sqlCommand.Parameters.AddWithValue("@P" + num, current.Value);
+				num++;
+			}
+			if (sqlCommand.Connection.State == ConnectionState.Closed)
+			{
+				sqlCommand.Connection.Open();
+			}
+			obj = sqlCommand.ExecuteScalar();
+			return obj;
+		}
+		public override int ExecuteProc(string procName, Queue<DbParameter> parameters, DbConnection conn)
+		{
+			SqlCommand sqlCommand = (SqlCommand)this.GetProcDbCommand(procName, conn);
+			int result = -1;
+			if (parameters != null && parameters.Count > 0)
+			{
+				foreach (DbParameter current in parameters)
+				{
+					sqlCommand.Parameters.AddWithValue(current.ParameterName, current.Value);
+				}
+			}
+			if (sqlCommand.Connection.State == ConnectionState.Closed)
+			{
+				sqlCommand.Connection.Open();
+			}
+			result = sqlCommand.ExecuteNonQuery();
+			return result;
+		}
+		public override int ExecuteProc(string procName, Queue<DbParameter> parameters, DbTransaction dbtransation)
+		{
+			SqlCommand sqlCommand = (SqlCommand)this.GetProcDbCommand(procName, dbtransation.Connection);
+			int result = -1;
+			if (parameters != null && parameters.Count > 0)
+			{
+				foreach (DbParameter current in parameters)
+				{
+					sqlCommand.Parameters.AddWithValue(current.ParameterName, current.Value);
+				}
+			}
+			if (sqlCommand.Connection.State == ConnectionState.Closed)
+			{
+				sqlCommand.Connection.Open();
+			}
+			sqlCommand.Transaction = (dbtransation as SqlTransaction);
+			result = sqlCommand.ExecuteNonQuery();
+			return result;
+		}
+		public override int ExecuteOneSql(string cmdString, DbConnection conn)
+		{
+			DbCommand dbCommand = this.GetDbCommand(cmdString, conn);
+			if (dbCommand.Connection.State == ConnectionState.Closed)
+			{
+				dbCommand.Connection.Open();
+			}
+			int result = dbCommand.ExecuteNonQuery();
+			return result;
+		}
+		public override List<JoinData<LeftT, RightT>> GetLeftJoinEntities<LeftT, RightT>(Field onCondition, Field whereCondition, params Field[] selectedfields)
+		{
+			StringBuilder stringBuilder = new StringBuilder("select ");
+			if (selectedfields.Length == 1 && selectedfields[0].WhereContent == "*")
+			{
+				stringBuilder.Append("*");
+			}
+			else
+			{
+				for (int i = 0; i < selectedfields.Length; i++)
+				{
+					Field field = selectedfields[i];
+					string str = field.TableName + "." + field.FieldName;
+					if (i == selectedfields.Length - 1)
+					{
+						stringBuilder.Append(str);
+					}
+					else
+					{
+						stringBuilder.Append(str + ",");
+					}
+				}
+			}
+			string name = typeof(LeftT).Name;
+			stringBuilder.Append(" From " + name + " ");
+			string name2 = typeof(RightT).Name;
+			stringBuilder.Append("Left  Join " + name2 + " ");
+			stringBuilder.Append("On " + onCondition.WhereContent + " ");
+			stringBuilder.Append("Where " + whereCondition.WhereContent);
+			string text = stringBuilder.ToString();
+			DBFactory.CurrentSql = text;
+			DbDataReader dbDataReader = this.GetDbDataReader(text);
+			List<JoinData<LeftT, RightT>> list = new List<JoinData<LeftT, RightT>>();
+			while (dbDataReader.Read())
+			{
+				JoinData<LeftT, RightT> joinData = new JoinData<LeftT, RightT>();
+			    joinData.Left = (default(LeftT) != null ? default(LeftT) : Activator.CreateInstance<LeftT>());
+			    joinData.Right = (default(RightT) != null ? default(RightT) : Activator.CreateInstance<RightT>());
+				int fieldCount = dbDataReader.FieldCount;
+				for (int i = 0; i < fieldCount; i++)
+				{
+					if (!dbDataReader.IsDBNull(i))
+					{
+						string name3 = dbDataReader.GetName(i);
+						object value = dbDataReader[i];
+						if (value != null)
+						{
+							MoonFastInvoker<LeftT>.SetTValue(joinData.Left, name3, value);
+							MoonFastInvoker<RightT>.SetTValue(joinData.Right, name3, value);
+						}
+					}
+				}
+				list.Add(joinData);
+			}
+			dbDataReader.Close();
+			return list;
+		}
+
+        public override List<JoinData<LeftT, RightT>> GetRightJoinEntities<LeftT, RightT>(Field onCondition,
+            Field whereCondition, params Field[] selectedfields)
+        {
+            StringBuilder stringBuilder = new StringBuilder("select ");
+            if (selectedfields.Length == 1 && selectedfields[0].WhereContent == "*")
+            {
+                stringBuilder.Append("*");
+            }
+            else
+            {
+                for (int i = 0; i < selectedfields.Length; i++)
+                {
+                    Field field = selectedfields[i];
+                    string str = field.TableName + "." + field.FieldName;
+                    if (i == selectedfields.Length - 1)
+                    {
+                        stringBuilder.Append(str);
+                    }
+                    else
+                    {
+                        stringBuilder.Append(str + ",");
+                    }
+                }
+            }
+            string name = typeof(LeftT).Name;
+            stringBuilder.Append(" From " + name + " ");
+            string name2 = typeof (RightT).Name;
+            stringBuilder.Append("Right Join " + name2 + " ");
+            stringBuilder.Append("On " + onCondition.WhereContent + " ");
+            stringBuilder.Append("Where " + whereCondition.WhereContent);
+            string text = stringBuilder.ToString();
+            DBFactory.CurrentSql = text;
+            DbDataReader dbDataReader = this.GetDbDataReader(text);
+            List<JoinData<LeftT, RightT>> list = new List<JoinData<LeftT, RightT>>();
+            while (dbDataReader.Read())
+            {
+
+                JoinData<LeftT, RightT> joinData = new JoinData<LeftT, RightT>();
+                joinData.Left = (default(LeftT) != null ? default(LeftT) : Activator.CreateInstance<LeftT>());
+                joinData.Right = (default(RightT) != null ? default(RightT) : Activator.CreateInstance<RightT>());
+                int fieldCount = dbDataReader.FieldCount;
+                for (int i = 0; i < fieldCount; i++)
+                {
+                    if (!dbDataReader.IsDBNull(i))
+                    {
+                        string name3 = dbDataReader.GetName(i);
+                        object value = dbDataReader[i];
+                        if (value != null)
+                        {
+                            var leftt = typeof(LeftT);
+                            var lt_property = leftt.GetProperty(name3,BindingFlags.Public|BindingFlags.Instance|BindingFlags.IgnoreCase);
+                            if (lt_property!=null)
+                            {
+                                MoonFastInvoker<LeftT>.SetTValue(joinData.Left, lt_property, value);
+                            }
+                            var rightt = typeof (RightT);
+                            var rt_property = rightt.GetProperty(name3, BindingFlags.Public | BindingFlags.Instance | BindingFlags.IgnoreCase);
+                            if (rt_property != null)
+                            {
+                                MoonFastInvoker<RightT>.SetTValue(joinData.Right, rt_property, value);
+                            }
+                        }
+                    }
+                }
+                list.Add(joinData);
+            }
+            dbDataReader.Close();
+            return list;
+        }
+	    public override List<T> ExecuteProToList<T>(List<DbParameter> parameters, string procName)
+		{
+			SqlCommand sqlCommand = (SqlCommand)this.GetProcDbCommand(procName);
+			if (parameters != null && parameters.Count > 0)
+			{
+				foreach (DbParameter current in parameters)
+				{
+					sqlCommand.Parameters.AddWithValue(current.ParameterName, current.Value);
+				}
+			}
+			if (sqlCommand.Connection.State == ConnectionState.Closed)
+			{
+				sqlCommand.Connection.Open();
+			}
+			DbDataReader dbDataReader = sqlCommand.ExecuteReader(CommandBehavior.CloseConnection);
+			List<T> list = new List<T>();
+			while (dbDataReader.Read())
+			{
+				T item = MoonFastInvoker<T>.GetTFrom(dbDataReader);
+				list.Add(item);
+			}
+			dbDataReader.Close();
+			return list;
+		}
+		public override int ExecuteProWithNonQuery(List<DbParameter> parameters, string procName)
+		{
+			SqlCommand sqlCommand = (SqlCommand)this.GetProcDbCommand(procName);
+			int result = -1;
+			if (parameters != null && parameters.Count > 0)
+			{
+				foreach (DbParameter current in parameters)
+				{
+					sqlCommand.Parameters.AddWithValue(current.ParameterName, current.Value);
+				}
+			}
+			if (sqlCommand.Connection.State == ConnectionState.Closed)
+			{
+				sqlCommand.Connection.Open();
+			}
+			result = sqlCommand.ExecuteNonQuery();
+			sqlCommand.Connection.Close();
+			return result;
+		}
+		public override DataSet ExecuteProToDataSet(List<DbParameter> parameters, string procName)
+		{
+			SqlCommand sqlCommand = (SqlCommand)this.GetProcDbCommand(procName);
+			if (parameters != null && parameters.Count > 0)
+			{
+				foreach (DbParameter current in parameters)
+				{
+					sqlCommand.Parameters.AddWithValue(current.ParameterName, current.Value);
+				}
+			}
+			if (sqlCommand.Connection.State == ConnectionState.Closed)
+			{
+				sqlCommand.Connection.Open();
+			}
+			SqlDataAdapter sqlDataAdapter = new SqlDataAdapter(sqlCommand);
+			DataSet dataSet = new DataSet();
+			sqlDataAdapter.Fill(dataSet);
+			return dataSet;
+		}
+
+		#endregion
+	}
+}
