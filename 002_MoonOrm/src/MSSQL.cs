@@ -38,11 +38,11 @@ namespace Moon.Orm
 		}
 		public override List<T> GetPagedListDesc<T>(int startIndex, int endIndex, Field primaryKey, Field condition)
 		{
-			string arg = "SELECT COUNT(*)  FROM " + primaryKey.TableName + " WHERE " + base.WhereChecker.ToSafeString(condition.WhereContent);
+			string arg = "SELECT COUNT(*)  FROM " + primaryKey.TableName + " WHERE " + WhereChecker.ToSafeString(condition.WhereContent);
 			long num = Convert.ToInt64(this.GetFirstData(arg));
 			long num2 = num - (long)startIndex + 1L;
 			long num3 = num - (long)endIndex + 1L;
-			string memberName = "Select Top " + (endIndex - startIndex + 1) + " Rows Between " + num2 + " * From " + primaryKey.TableName + " Where " + condition.WhereContent + " Order By " + primaryKey.FieldName + ", " + primaryKey.TableName + "." + primaryKey.FieldName + " Desc";
+			string memberName = "Select Top " + (endIndex - startIndex + 1) + " * From (Select Top " + num2 + " * From " + primaryKey.TableName + " Where " + condition.WhereContent + " Order By " + primaryKey.FieldName + ") " + primaryKey.TableName + "_ Order By " + primaryKey.FieldName + " Desc";
 			DBFactory.CurrentSql = memberName;
 			DbDataReader dbDataReader = this.GetDbDataReader(memberName);
 			List<T> list = new List<T>();
@@ -56,11 +56,11 @@ namespace Moon.Orm
 		}
 		public override List<T> GetPagedListDesc<T>(int startIndex, int endIndex, Field primaryKey, string sqlsForTempTable)
 		{
-			string str = "Select Count(*)from " + sqlsForTempTable + " temp";
+			string str = "Select Count(*)from (" + sqlsForTempTable + ") temp";
 			long num = Convert.ToInt64(this.GetFirstData(str));
 			long num2 = num - (long)startIndex + 1L;
 			long num3 = num - (long)endIndex + 1L;
-			string str2 = "Select Top " + (endIndex - startIndex + 1) + " Rows Between " + num2 + "temp.* From (" + sqlsForTempTable + ") as temp  Order By temp." + primaryKey.FieldName + " Desc";
+			string str2 = "Select Top " + (endIndex - startIndex + 1) + " temp.* From (Select Top " + num2 + " * From (" + sqlsForTempTable + ") as temp_ Order By " + primaryKey.FieldName + ") as temp  Order By temp." + primaryKey.FieldName + " Desc";
 			DBFactory.CurrentSql = str2;
 			DbDataReader dbDataReader = this.GetDbDataReader(str2);
 			List<T> list = new List<T>();
@@ -79,7 +79,7 @@ namespace Moon.Orm
 			int num2 = int.Parse(request.QueryString["pageend"]);
 			long num3 = sumcount - (long)num + 1L;
 			long num4 = sumcount - (long)num2 + 1L;
-			string memberName = "Select Top " + (num2 - num + 1) + " Rows Between " + num3 + " * From " + primaryKey.TableName + " Where " + condition.WhereContent + " Order By " + primaryKey.FieldName + ", " + primaryKey.TableName + "." + primaryKey.FieldName + " Desc";
+			string memberName = "Select Top " + (num2 - num + 1) + " * From (Select Top " + num3 + " * From " + primaryKey.TableName + " Where " + condition.WhereContent + " Order By " + primaryKey.FieldName + ") " + primaryKey.TableName + "_ Order By " + primaryKey.FieldName + " Desc";
 			DBFactory.CurrentSql = memberName;
 			DbDataReader dbDataReader = this.GetDbDataReader(memberName);
 			List<T> list = new List<T>();
@@ -247,7 +247,7 @@ namespace Moon.Orm
 			int num2 = int.Parse(request.QueryString["pageend"]);
 			long num3 = sumcount - (long)num + 1L;
 			long num4 = sumcount - (long)num2 + 1L;
-			string memberName = "Select Top " + (num2 - num + 1) + " Rows Between " + num3 + " * From " + primaryKey.TableName + " Where " + condition.WhereContent + " Order By " + primaryKey.FieldName + ", " + primaryKey.TableName + "." + primaryKey.FieldName + " Desc";
+			string memberName = "Select Top " + (num2 - num + 1) + " * From (Select Top " + num3 + " * From " + primaryKey.TableName + " Where " + condition.WhereContent + " Order By " + primaryKey.FieldName + ") " + primaryKey.TableName + "_ Order By " + primaryKey.FieldName + " Desc";
 			DBFactory.CurrentSql = memberName;
 			DbDataReader dbDataReader = this.GetDbDataReader(memberName, conn);
 			List<T> list = new List<T>();
@@ -287,11 +287,11 @@ namespace Moon.Orm
 		}
 		public override List<T> GetPagedListDesc<T>(int startIndex, int endIndex, Field primaryKey, string sqlsForTempTable, DbConnection conn)
 		{
-			string str = "Select Count(*)from " + sqlsForTempTable + " temp";
+			string str = "Select Count(*)from (" + sqlsForTempTable + ") temp";
 			long num = Convert.ToInt64(this.GetFirstData(str, conn));
 			long num2 = num - (long)startIndex + 1L;
 			long num3 = num - (long)endIndex + 1L;
-			string str2 = "Select Top " + (endIndex - startIndex + 1) + " Rows Between " + num2 + "temp.* From (" + sqlsForTempTable + ") as temp  Order By temp." + primaryKey.FieldName +" Desc";
+			string str2 = "Select Top " + (endIndex - startIndex + 1) + " temp.* From (Select Top " + num2 + " * From (" + sqlsForTempTable + ") as temp_ Order By " + primaryKey.FieldName + ") as temp  Order By temp." + primaryKey.FieldName +" Desc";
 			DBFactory.CurrentSql = str2;
 			DbDataReader dbDataReader = this.GetDbDataReader(str2, conn);
 			List<T> list = new List<T>();
@@ -305,11 +305,11 @@ namespace Moon.Orm
 		}
 		public override List<T> GetPagedListDesc<T>(int startIndex, int endIndex, Field primaryKey, Field condition, DbConnection conn)
 		{
-			string arg = "SELECT COUNT(*)  FROM " + primaryKey.TableName + " WHERE " + base.WhereChecker.ToSafeString(condition.WhereContent);
+			string arg = "SELECT COUNT(*)  FROM " + primaryKey.TableName + " WHERE " + WhereChecker.ToSafeString(condition.WhereContent);
 			long num = Convert.ToInt64(this.GetFirstData(arg, conn));
 			long num2 = num - (long)startIndex + 1L;
 			long num3 = num - (long)endIndex + 1L;
-			string memberName = "Select Top " + (endIndex - startIndex + 1) + " Rows Between " + num2 + " * From " + primaryKey.TableName + " Where " + condition.WhereContent + " Order By " + primaryKey.FieldName + ", " + primaryKey.TableName + "." + primaryKey.FieldName + " Desc";
+			string memberName = "Select Top " + (endIndex - startIndex + 1) + " * From (Select Top " + num2 + " * From " + primaryKey.TableName + " Where " + condition.WhereContent + " Order By " + primaryKey.FieldName + ") " + primaryKey.TableName + "_ Order By " + primaryKey.FieldName + " Desc";
 			DBFactory.CurrentSql = memberName;
 			DbDataReader dbDataReader = this.GetDbDataReader(memberName, conn);
 			List<T> list = new List<T>();
@@ -403,7 +403,7 @@ namespace Moon.Orm
 			{
 				sql += ";select @@Identity";
 			}
-			SqlCommand sqlCommand = (SqlCommand)this.GetDbCommand(sql, tran.Connection);
+			SqlCommand sqlCommand = (SqlCommand)this.GetDbCommand(sql, tran);
 			int num = 1;
 			foreach (KeyValuePair<string, object> current in parameters)
 			{

@@ -9,7 +9,7 @@ namespace Moon.Orm.EntityBuilder
     /// Base for database-specific generators. Each subclass supplies table discovery, key lookup
     /// and entity code for its own engine, while the selected database name is kept here.
     /// </summary>
-    public abstract class DbBase
+    public abstract class DbBase : IDB
     {
         #region 变量
         public List<string> TableNameList;
@@ -71,7 +71,8 @@ namespace Moon.Orm.EntityBuilder
         }
 
         public string GetDBName() {
-            return _cdbname;
+            // Until SetDbName is called, the database is the one the engine's connection string names.
+            return _cdbname ?? DbEngine.GetDbConnection().Database;
         }
         #endregion
     }

@@ -27,7 +27,7 @@ namespace Moon.Orm.EntityBuilder
             // check. Reordering these blocks changes results.
             if (typeName.Contains("CHAR"))
             {
-                return System.Data.DbType.Int64;
+                return System.Data.DbType.String;
             }
             if (typeName.Contains("INT"))
             {
@@ -55,7 +55,7 @@ namespace Moon.Orm.EntityBuilder
             }
             if (typeName.Contains("VARCHAR"))
             {
-                return System.Data.DbType.DateTime;
+                return System.Data.DbType.String;
             }
             if (typeName.Equals("NTEXT"))
             {

@@ -64,9 +64,8 @@ namespace Moon.Orm.EntityBuilder
         public override bool TableIsCompositePK(string tableName)
         {
             string sql = "pragma table_info(" + QuoteTableName(tableName) + ")";
-            // Takes the first column with pk=1; throws IndexOutOfRangeException when the table has
-            // no such column.
-            string primaryKeyName = DbEngine.GetDataTable(sql).Select("pk=1")[0]["name"].ToString();
+            // Joins the key columns in key order, so a composite key gives "a,b".
+            string primaryKeyName = string.Join(",", DbEngine.GetDataTable(sql).Select("pk>0", "pk").Select(r => r["name"].ToString()));
             bool isCompositePK = primaryKeyName.Contains(',');
             return isCompositePK;
         }
@@ -76,7 +75,7 @@ namespace Moon.Orm.EntityBuilder
         public override string GetPrimaryKeyName(string tableName)
         {
             string sql = "pragma table_info(" + QuoteTableName(tableName) + ")";
-            string primaryKeyName = DbEngine.GetDataTable(sql).Select("pk=1")[0]["name"].ToString();
+            string primaryKeyName = string.Join(",", DbEngine.GetDataTable(sql).Select("pk>0", "pk").Select(r => r["name"].ToString()));
             // Commas become underscores so the name can be used as a C# identifier, for example
             // "a,b" becomes "a_b".
             string result = primaryKeyName.Replace(',', '_');
@@ -202,7 +201,7 @@ namespace Moon.Orm.EntityBuilder
             IsIdentityPrimaryKey = " + ts.IsIdentityPrimaryKey.ToString().ToLower() + ";");
             sb.Append(@"
         }");
-            DbType myDdString;
+            object myDdString;
             string _DbString;
             foreach (var item in fields)
             {
@@ -217,7 +216,7 @@ namespace Moon.Orm.EntityBuilder
                 sb.AppendLine(@"
         [TableItemProp(IsIdentity = " + isPKStr + @", FieldName = """ + item.Key + @""")]");
                 sb.Append(@"
-        public " + _DbString + ToNullAbleString(item.Value.IsAllowNull, _DbString) + item.Key + @"
+        public " + _DbString + ToNullAbleString(item.Value.IsAllowNull, _DbString) + " " + item.Key + @"
 {");
                 sb.Append(@"
             get { return _" + item.Key + "; }");

@@ -50,7 +50,7 @@ namespace Moon.Orm.EntityBuilder
 
 
             // This opens its own connection from linkString rather than using DbEngine.
-            var dr = new SQLITE(linkString).GetDbDataReader(sqlStr);
+            var dr = new Moon.Orm.SQLITE(linkString).GetDbDataReader(sqlStr);
             var list = new List<string>();
             while (dr.Read())
             {
@@ -64,7 +64,7 @@ namespace Moon.Orm.EntityBuilder
         public override bool TableIsCompositePK(string tableName)
         {
             string sqlTbaleInfo = "pragma   table_info (" + QuoteName(tableName) + ")";
-            var key = DbEngine.GetDataTable(sqlTbaleInfo).Select("pk!=0")[0]["name"].ToString();
+            var key = string.Join(",", DbEngine.GetDataTable(sqlTbaleInfo).Select("pk!=0", "pk").Select(r => r["name"].ToString()));
             bool res = key.Contains(",");
             return res;
         }
@@ -72,7 +72,7 @@ namespace Moon.Orm.EntityBuilder
         public override string GetPrimaryKeyName(string tableName)
         {
             string sqlTbaleInfo = "pragma   table_info (" + QuoteName(tableName) + ")";
-            var key = DbEngine.GetDataTable(sqlTbaleInfo).Select("pk!=0")[0]["name"].ToString();
+            var key = string.Join(",", DbEngine.GetDataTable(sqlTbaleInfo).Select("pk!=0", "pk").Select(r => r["name"].ToString()));
             // A comma-joined key name becomes one identifier, e.g. "a,b" becomes "a_b".
             var pkName = key.Replace(',', '_');
             return pkName;
@@ -219,9 +219,9 @@ namespace Moon.Orm.EntityBuilder
             {
                 var dataType = FieldDbTypeHelper.GetSqliteDbTypeByTypeName(field.Value.FieldType).ToString();
                 sbClass.Append(@"
-                    private " + dataType + ToNullString(field.Value.IsAllowNull, dataType) + " _" + field.Key + ";");
+                    private " + dataType + ToNullAbleString(field.Value.IsAllowNull, dataType) + " _" + field.Key + ";");
                 sbClass.Append(@"
-                    public " + dataType + ToNullString(field.Value.IsAllowNull, dataType) + field.Key + @"
+                    public " + dataType + ToNullAbleString(field.Value.IsAllowNull, dataType) + " " + field.Key + @"
                     {");
                 sbClass.Append(@"
                         get { return _" + field.Key + "; }");
