@@ -21,7 +21,7 @@ namespace Moon.Orm
 			this.fieldName = fieldName;
 			this.isPrimaryKey = isPrimaryKey;
 			this.tableName = tableName;
-			this.whereContent = tableName + ".[" + fieldName;
+			this.whereContent = tableName + ".[" + fieldName + "]";
 		}
 		
 
@@ -73,7 +73,7 @@ namespace Moon.Orm
 		{
 			get
 			{
-				return this.tableName + ".[" + fieldName; 
+				return this.tableName + ".[" + fieldName + "]"; 
 			}
 			
 		}
@@ -712,6 +712,7 @@ namespace Moon.Orm
 			{
 				WhereContent = string.Concat(new string[]
 				{
+					"(",
 					obj.WhereContent,
 					" and ",
 					condition.WhereContent,
@@ -727,6 +728,7 @@ namespace Moon.Orm
 			{
 				WhereContent = string.Concat(new string[]
 				{
+					"(",
 					obj.WhereContent,
 					" and ",
 					value.WhereContent,
@@ -745,7 +747,7 @@ namespace Moon.Orm
 					obj.WhereContent,
 					" in (",
 					condition.WhereContent,
-					"))"
+					")"
 				})
 			};
 		}
@@ -770,7 +772,7 @@ namespace Moon.Orm
 			Field obj = this;
 			return new Field("In", false, obj.TableName)
 			{
-				WhereContent = obj.WhereContent + " in (" + text + "))"
+				WhereContent = obj.WhereContent + " in (" + text + ")"
 			};
 		}
 
@@ -789,7 +791,7 @@ namespace Moon.Orm
 			Field obj = this;
 			return new Field("In", false, obj.TableName)
 			{
-				WhereContent = obj.WhereContent + " in (" + text + "))"
+				WhereContent = obj.WhereContent + " in (" + text + ")"
 			};
 		}
 
@@ -808,7 +810,7 @@ namespace Moon.Orm
 			Field obj = this;
 			return new Field(null, false, obj.TableName)
 			{
-				WhereContent = obj.WhereContent + " in (" + text + "))"
+				WhereContent = obj.WhereContent + " in (" + text + ")"
 			};
 		}
 
