@@ -122,7 +122,7 @@ namespace Moon.Orm
             Int64 To = count - endIndex + 1;
             Int64 limit = Start - To + 1;
 
-            string cmdString = " " + sqlsForTempTable + " ORDER BY " + primaryKey.FieldName + "  LIMIT " + limit + " OFFSET " + To;
+            string cmdString = " SELECT * " + sqlsForTempTable + " ORDER BY " + primaryKey.FieldName + " DESC LIMIT " + limit + " OFFSET " + (count - Start);
             DBFactory.CurrentSql = cmdString;
             DbDataReader reader = this.GetDbDataReader(cmdString);
 
@@ -154,7 +154,7 @@ namespace Moon.Orm
             Int64 To = count - endIndex + 1;
             Int64 limit = Start - To + 1;
 
-            string cmdString = @" SELECT * FROM (SELECT * FROM " + primaryKey.TableName + " WHERE " + onlyMark.WhereContent + " ORDER BY " + primaryKey.FieldName + " DESC  LIMIT " + limit + " OFFSET " + To + ") T ORDER BY " + primaryKey.FieldName + " DESC";
+            string cmdString = @" SELECT * FROM (SELECT * FROM " + primaryKey.TableName + " WHERE " + onlyMark.WhereContent + " ORDER BY " + primaryKey.FieldName + " DESC  LIMIT " + limit + " OFFSET " + (count - Start) + ") T ORDER BY " + primaryKey.FieldName + " DESC";
             DBFactory.CurrentSql = cmdString;
             DbDataReader reader = this.GetDbDataReader(cmdString);
 
@@ -195,7 +195,7 @@ namespace Moon.Orm
             DBFactory.CurrentSql = cmdString;
 
             DbCommand cmd = this.GetDbCommand(cmdString, conn);
-            cmd.Connection.Open();
+            if (cmd.Connection.State == ConnectionState.Closed) cmd.Connection.Open();
             object val = cmd.ExecuteScalar();
             //不需要自动关闭连接，需要用户自行管理连接
             return val;
@@ -406,7 +406,7 @@ namespace Moon.Orm
             Int64 To = sumCount - endIndex + 1;
             Int64 limit = Start - To + 1;
 
-            string cmdString = @" SELECT * FROM (SELECT * FROM " + primaryKey.TableName + " WHERE " + condition.WhereContent + @" ORDER BY " + primaryKey.FieldName + " DESC  LIMIT " + limit + " OFFSET " + To + ") T ORDER BY " + primaryKey.FieldName + " DESC";
+            string cmdString = @" SELECT * FROM (SELECT * FROM " + primaryKey.TableName + " WHERE " + condition.WhereContent + @" ORDER BY " + primaryKey.FieldName + " DESC  LIMIT " + limit + " OFFSET " + (sumCount - Start) + ") T ORDER BY " + primaryKey.FieldName + " DESC";
             DBFactory.CurrentSql = cmdString;
             DbDataReader reader = this.GetDbDataReader(cmdString);
 
@@ -480,7 +480,7 @@ namespace Moon.Orm
         public override DbDataReader GetDbDataReader(string cmdString, DbConnection conn)
         {
             DbCommand cmd = this.GetDbCommand(cmdString, conn);
-            cmd.Connection.Open();
+            if (cmd.Connection.State == ConnectionState.Closed) cmd.Connection.Open();
             DbDataReader val = cmd.ExecuteReader();
             return val;
         }
@@ -523,7 +523,7 @@ namespace Moon.Orm
             Int64 To = sumCount - endIndex + 1;
             Int64 limit = Start - To + 1;
 
-            string cmdString = @" SELECT * FROM (SELECT * FROM " + primaryKey.TableName + " WHERE " + condition.WhereContent + @" ORDER BY " + primaryKey.FieldName + " DESC  LIMIT " + limit + @" OFFSET " + To + ") T ORDER BY " + primaryKey.FieldName + " DESC";
+            string cmdString = @" SELECT * FROM (SELECT * FROM " + primaryKey.TableName + " WHERE " + condition.WhereContent + @" ORDER BY " + primaryKey.FieldName + " DESC  LIMIT " + limit + @" OFFSET " + (sumCount - Start) + ") T ORDER BY " + primaryKey.FieldName + " DESC";
             DBFactory.CurrentSql = cmdString;
             DbDataReader reader = this.GetDbDataReader(cmdString, conn);
 
@@ -597,7 +597,7 @@ namespace Moon.Orm
             Int64 To = count - endIndex + 1;
             Int64 limit = Start - To + 1;
 
-            string cmdString = @" " + sqlsForTempTable + @" ORDER BY " + primaryKey.FieldName + "  LIMIT " + limit + @" OFFSET " + To;
+            string cmdString = @" SELECT * " + sqlsForTempTable + @" ORDER BY " + primaryKey.FieldName + " DESC LIMIT " + limit + @" OFFSET " + (count - Start);
             DBFactory.CurrentSql = cmdString;
             DbDataReader reader = this.GetDbDataReader(cmdString, conn);
 
@@ -629,7 +629,7 @@ namespace Moon.Orm
             Int64 To = count - endIndex + 1;
             Int64 limit = Start - To + 1;
 
-            string cmdString = @" SELECT * FROM (SELECT * FROM " + primaryKey.TableName + " WHERE " + condition.WhereContent + " ORDER BY " + primaryKey.FieldName + " DESC  LIMIT " + limit + " OFFSET " + To + ") T ORDER BY " + primaryKey.FieldName + " DESC";
+            string cmdString = @" SELECT * FROM (SELECT * FROM " + primaryKey.TableName + " WHERE " + condition.WhereContent + " ORDER BY " + primaryKey.FieldName + " DESC  LIMIT " + limit + " OFFSET " + (count - Start) + ") T ORDER BY " + primaryKey.FieldName + " DESC";
             DBFactory.CurrentSql = cmdString;
             DbDataReader reader = this.GetDbDataReader(cmdString, conn);
 

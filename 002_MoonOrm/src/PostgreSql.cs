@@ -76,8 +76,8 @@ namespace Moon.Orm
 
             string sql = "select * from " + primaryKey.TableName
                             + " where " + onlyMark.WhereContent
-                            + " and " + primaryKey.FieldName + " >= " + takeCount
-                            + " and " + primaryKey.FieldName + " <= " + fromIndex01
+                            + " and " + primaryKey.FieldName + " >= " + fromIndex01
+                            + " and " + primaryKey.FieldName + " <= " + fromIndex
                             + " order by " + primaryKey.FieldName + " desc;";
             DBFactory.CurrentSql = sql;
 
@@ -131,8 +131,8 @@ namespace Moon.Orm
             //数据库分页SQL
             string sql = "select * from " + primaryKey.TableName
                             + " where " + onlyMark.WhereContent
-                            + " and " + primaryKey.FieldName + " >= " + takeCount
-                            + " and " + primaryKey.FieldName + " <= " + fromIndex01
+                            + " and " + primaryKey.FieldName + " >= " + fromIndex01
+                            + " and " + primaryKey.FieldName + " <= " + fromIndex
                             + " order by " + primaryKey.FieldName + " desc;";
             DBFactory.CurrentSql = sql;
             //数据库访问开始
@@ -169,8 +169,8 @@ namespace Moon.Orm
             long fromIndex = sumCount - startIndex + 1, fromIndex01 = sumCount - endIndex + 1;
             long takeCount = fromIndex - fromIndex01 + 1;
 
-            string sql = "select * from (" + sqlsYorTempTable + ") as t where " + primaryKey.FieldName + ">=" + takeCount
-                            + " and " + primaryKey.FieldName + "<=" + fromIndex01;
+            string sql = "select * from (" + sqlsYorTempTable + ") as t where " + primaryKey.FieldName + ">=" + fromIndex01
+                            + " and " + primaryKey.FieldName + "<=" + fromIndex + " order by " + primaryKey.FieldName + " desc";
             DBFactory.CurrentSql = sql;
             //数据库访问开始
             DbDataReader dr = GetDbDataReader(sql);
@@ -417,7 +417,7 @@ namespace Moon.Orm
         public override  DbDataReader GetDbDataReader(string cmdString, DbConnection conn)
         {
             DbCommand myCmd = this.GetDbCommand(cmdString, conn);
-            myCmd.Connection.Open();
+            if (myCmd.Connection.State == ConnectionState.Closed) myCmd.Connection.Open();
             DbDataReader dr = myCmd.ExecuteReader();
 
             return dr;
@@ -456,8 +456,8 @@ namespace Moon.Orm
 
             string sql = "select * from " + primaryKey.TableName
                             + " where " + condition.WhereContent
-                            + " and " + primaryKey.FieldName + " >= " + takeCount
-                            + " and " + primaryKey.FieldName + " <= " + fromIndex01
+                            + " and " + primaryKey.FieldName + " >= " + fromIndex01
+                            + " and " + primaryKey.FieldName + " <= " + fromIndex
                             + " order by " + primaryKey.FieldName + " desc;";
             DBFactory.CurrentSql = sql;
 
@@ -537,8 +537,8 @@ namespace Moon.Orm
             long fromIndex = sumCount - startIndex + 1, fromIndex01 = sumCount - endIndex + 1;
             long takeCount = fromIndex - fromIndex01 + 1;
 
-            string sql = "select * from (" + sqlsForTempTable + ") as t where " + primaryKey.FieldName + ">=" + takeCount
-                            + " and " + primaryKey.FieldName + "<=" + fromIndex01;
+            string sql = "select * from (" + sqlsForTempTable + ") as t where " + primaryKey.FieldName + ">=" + fromIndex01
+                            + " and " + primaryKey.FieldName + "<=" + fromIndex + " order by " + primaryKey.FieldName + " desc";
             DBFactory.CurrentSql = sql;
             //数据库访问开始
             DbDataReader dr = GetDbDataReader(sql, conn);
@@ -577,8 +577,8 @@ namespace Moon.Orm
             //数据库分页SQL
             string sql = "select * from " + primaryKey.TableName
                             + " where " + condition.WhereContent
-                            + " and " + primaryKey.FieldName + " >= " + takeCount
-                            + " and " + primaryKey.FieldName + " <= " + fromIndex01
+                            + " and " + primaryKey.FieldName + " >= " + fromIndex01
+                            + " and " + primaryKey.FieldName + " <= " + fromIndex
                             + " order by " + primaryKey.FieldName + " desc;";
             DBFactory.CurrentSql = sql;
             //数据库访问开始

@@ -54,8 +54,8 @@ namespace Moon.Orm
 			int endIndex = int.Parse(request.QueryString[PageConst.PageSize]);
 			long start = sumCount - startIndex + 1;
 			long end = sumCount - endIndex + 1;
-			long limit = end - start + 1;
-			string sql = "select * from " + condition.TableName + " limit " + start + ", " + limit + " where " + condition.WhereContent + " order by " + primaryKey.FieldName + " desc";
+			long limit = start - end + 1;
+			string sql = "select * from " + condition.TableName + " where " + condition.WhereContent + " order by " + primaryKey.FieldName + " desc limit " + (sumCount - start) + ", " + limit;
 			DBFactory.CurrentSql = sql;
 			DbDataReader reader = GetDbDataReader(sql);
 			List<T> listT = new List<T>();
@@ -121,7 +121,7 @@ namespace Moon.Orm
 			}
 			long limit = endIndex - startIndex + 1;
 			//重新构造sql语句
-			string sql = "select * from " + sqlsYorTempTable + " limit " + end + ", " + limit + " order by " + primaryKey.FieldName + " desc";
+			string sql = "select * from " + sqlsYorTempTable + " order by " + primaryKey.FieldName + " desc limit " + (counts - start) + ", " + limit;
 			DBFactory.CurrentSql = sql;
 			//构造成新的datareader
 			DbDataReader reader = GetDbDataReader(sql);
@@ -195,7 +195,7 @@ namespace Moon.Orm
 			}
 			long limit = endIndex - startIndex + 1;
 
-			string sql = "select * from " + onlyMark.TableName + " limit " + start + ", " + limit + " where " + onlyMark.WhereContent + " order by " + primaryKey.FieldName + " desc";
+			string sql = "select * from " + onlyMark.TableName + " where " + onlyMark.WhereContent + " order by " + primaryKey.FieldName + " desc limit " + (counts - end) + ", " + limit;
 			DBFactory.CurrentSql = sql;
 			DbDataReader reader = GetDbDataReader(sql);
 			List<T> listT = new List<T>();
@@ -346,7 +346,7 @@ namespace Moon.Orm
 
 			if (type == 1)
 			{
-				sql += ";select @@error";
+				sql += ";select last_insert_rowid()";
 			}
 			SQLiteCommand cmd = (SQLiteCommand)this.GetDbCommand(sql);
 			//命令参数
@@ -477,8 +477,8 @@ namespace Moon.Orm
 			int endIndex = int.Parse(request.QueryString[PageConst.PageSize]);
 			long start = sumCount - startIndex + 1;
 			long end = sumCount - endIndex + 1;
-			long limit = end - start + 1;
-			string sql = "select * from " + condition.TableName + " limit " + start + ", " + limit + " where " + condition.WhereContent + " order by " + primaryKey.FieldName + " desc";
+			long limit = start - end + 1;
+			string sql = "select * from " + condition.TableName + " where " + condition.WhereContent + " order by " + primaryKey.FieldName + " desc limit " + (sumCount - start) + ", " + limit;
 			DBFactory.CurrentSql = sql;
 			DbDataReader reader = GetDbDataReader(sql, conn);
 			List<T> listT = new List<T>();
@@ -570,7 +570,7 @@ namespace Moon.Orm
 			}
 			long limit = endIndex - startIndex + 1;
 			//重新构造sql语句
-			string sql = "select * from " + sqlsForTempTable + " limit " + end + ", " + limit + " order by " + primaryKey.FieldName + " desc";
+			string sql = "select * from " + sqlsForTempTable + " order by " + primaryKey.FieldName + " desc limit " + (counts - start) + ", " + limit;
 			DBFactory.CurrentSql = sql;
 			//构造成新的datareader
 			DbDataReader reader = GetDbDataReader(sql, conn);
@@ -626,7 +626,7 @@ namespace Moon.Orm
 			}
 			long limit = endIndex - startIndex + 1;
 			//重新构造sql语句
-			string sql = "select * from " + condition.TableName + " limit " + start + ", " + limit + " where " + condition.WhereContent + " order by " + primaryKey.FieldName + " desc";
+			string sql = "select * from " + condition.TableName + " where " + condition.WhereContent + " order by " + primaryKey.FieldName + " desc limit " + (counts - end) + ", " + limit;
 			DBFactory.CurrentSql = sql;
 			//构造成新的datareader
 			DbDataReader reader = GetDbDataReader(sql, conn);
@@ -746,7 +746,7 @@ namespace Moon.Orm
 
 			if (type == 1)
 			{
-				sql += ";select @@error";
+				sql += ";select last_insert_rowid()";
 			}
 			SQLiteCommand cmd = (SQLiteCommand)this.GetDbCommand(sql, tran);
 			//命令参数
@@ -782,7 +782,7 @@ namespace Moon.Orm
 
 			if (type == 1)
 			{
-				sql += ";select @@error";
+				sql += ";select last_insert_rowid()";
 			}
 			SQLiteCommand cmd = (SQLiteCommand)this.GetDbCommand(sql, conn);
 			//命令参数
@@ -923,10 +923,10 @@ namespace Moon.Orm
 				}
 			}
 
-			string leftcontent = "<" + typeof(LeftT).Name + ">";
+			string leftcontent = typeof(LeftT).Name;
 			sql.Append(" from " + leftcontent + " ");
 			//开始构造相应的right的表参数
-			string rightcontent = "<" + typeof(RightT).Name + ">";
+			string rightcontent = typeof(RightT).Name;
 			sql.Append(" left join " + rightcontent + " ");
 			//查找相应的关键字.
 			sql.Append(" on " + onCondition.WhereContent + " ");
@@ -1018,12 +1018,13 @@ namespace Moon.Orm
 			}
 
 			//接着构造左表的
-			string leftcontent = "<" + typeof(LeftT).Name + ">";
-			sql.Append(" from " + leftcontent + " ");
+			string leftcontent = typeof(LeftT).Name;
 			//接着构造右表的
 			//开始构造相应的right的表参数
-			string rightcontent = "<" + typeof(RightT).Name + ">";
-			sql.Append(" right join " + rightcontent + " ");
+			string rightcontent = typeof(RightT).Name;
+			//SQLite 3.28(System.Data.SQLite 1.0.111)没有right join,右表left join左表得到相同的行
+			sql.Append(" from " + rightcontent + " ");
+			sql.Append(" left join " + leftcontent + " ");
 			//查找相应的关键字.
 			sql.Append(" on " + onCondition.WhereContent + " ");
 			//添加where条件语句
