@@ -32,5 +32,21 @@ public sealed partial class ContainerForm : SkinnedBaseForm
         // The base call always runs, so the form's window resources are freed either way.
         base.Dispose(disposing);
     }
+
+    /// <summary>
+    /// 设计器支持所需的方法
+    /// </summary>
+    private void InitializeComponent()
+    {
+        this.SuspendLayout();
+        // 
+        // ContainerForm
+        // 
+        this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 12F);
+        this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
+        this.ClientSize = new System.Drawing.Size(800, 600);
+        this.Name = "ContainerForm";
+        this.ResumeLayout(false);
+    }
     #endregion
 }

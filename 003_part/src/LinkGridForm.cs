@@ -37,5 +37,13 @@ public sealed partial class LinkGridForm : Form
     {
         instance = new LinkGridForm();
     }
+
+    /// <summary>
+    /// 唯一实例
+    /// </summary>
+    public static LinkGridForm Instance
+    {
+        get { return instance; }
+    }
     #endregion
 }
