@@ -9,6 +9,7 @@ namespace SqlServerStandIn
     {
         private static readonly Regex CreateProcedure = new Regex(@"^\s*create\s+(?:or\s+alter\s+)?proc(?:edure)?\s+(?<name>[\[\]\w.]+)(?<params>.*?)\s+as\s+(?<body>.+)$", RegexOptions.IgnoreCase | RegexOptions.Singleline);
         private static readonly Regex Identity = new Regex(@"@@identity\b|\bscope_identity\(\)", RegexOptions.IgnoreCase);
+        private static readonly Regex IdentityColumn = new Regex(@"\b(?:big)?int\s+identity\s*(?:\(\s*\d+\s*,\s*\d+\s*\))?\s+primary\s+key\b", RegexOptions.IgnoreCase);
 
         /// <summary>
         /// CREATE [OR ALTER] PROCEDURE name [@parameters] AS statements: the name and the statements.
@@ -26,12 +27,14 @@ namespace SqlServerStandIn
         }
 
         /// <summary>
-        /// @@IDENTITY becomes last_insert_rowid(), and SELECT TOP n becomes a LIMIT n at the end of
+        /// @@IDENTITY becomes last_insert_rowid(), an INT IDENTITY PRIMARY KEY column SQLite's
+        /// INTEGER PRIMARY KEY AUTOINCREMENT, and SELECT TOP n becomes a LIMIT n at the end of
         /// that SELECT (before the parenthesis that closes it, or at the end of the statement).
         /// </summary>
         public static string ToSqlite(string sql)
         {
             sql = Identity.Replace(sql, "last_insert_rowid()");
+            sql = IdentityColumn.Replace(sql, "INTEGER PRIMARY KEY AUTOINCREMENT");
             StringBuilder result = new StringBuilder();
             Stack<KeyValuePair<int, string>> limits = new Stack<KeyValuePair<int, string>>();
             int depth = 0;

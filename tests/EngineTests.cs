@@ -1,0 +1,101 @@
+using System;
+using System.IO;
+using Moon.Orm;
+using Xunit;
+
+public class SqliteEngineTests : EngineJobs, IDisposable
+{
+    private readonly string file = Support.NewSqliteFile();
+    private readonly DB db;
+
+    public SqliteEngineTests()
+    {
+        db = new SQLITE("Data Source=" + file);
+    }
+
+    public void Dispose()
+    {
+        File.Delete(file);
+    }
+
+    protected override DB Db { get { return db; } }
+    protected override string IdentityKey { get { return "INTEGER PRIMARY KEY AUTOINCREMENT"; } }
+    protected override string Parameter(int n) { return "@param" + n; }
+    protected override string PagingSql { get { return "PageItem"; } }
+    protected override string[] WebNames { get { return new[] { PageConst.PageIndex, PageConst.PageSize, PageConst.TotalCount }; } }
+    protected override Field Condition { get { return new Field("Id", true, "PageItem").BiggerThan(0); } }
+}
+
+public class PostgreSqlEngineTests : ProcedureEngineJobs
+{
+    private readonly DB db = new PostgreSql(Support.ConnectionString("PostgreSql"));
+
+    protected override DB Db { get { return db; } }
+    protected override string IdentityKey { get { return "SERIAL PRIMARY KEY"; } }
+    protected override string Parameter(int n) { return "@p" + n; }
+    protected override string PagingSql { get { return "SELECT * FROM PageItem"; } }
+    protected override string[] WebNames { get { return new[] { "startIndex", "endIndex", "sumCount" }; } }
+    protected override string InsertReturningId { get { return base.InsertReturningId + " RETURNING Id"; } }
+
+    protected override string[] ProcedureDdl
+    {
+        get
+        {
+            return new[]
+            {
+                "CREATE OR REPLACE FUNCTION add_item(item_name VARCHAR) RETURNS void AS $$ INSERT INTO PageItem(Name) VALUES (item_name) $$ LANGUAGE sql",
+                "CREATE OR REPLACE FUNCTION items_from(min_id INT) RETURNS TABLE(Id INT, Name VARCHAR) AS $$ SELECT * FROM PageItem WHERE Id >= min_id ORDER BY Id $$ LANGUAGE sql"
+            };
+        }
+    }
+}
+
+public class MySqlEngineTests : ProcedureEngineJobs
+{
+    private readonly DB db = new MYSQL(Support.ConnectionString("MySql"));
+
+    protected override DB Db { get { return db; } }
+    protected override string IdentityKey { get { return "INT AUTO_INCREMENT PRIMARY KEY"; } }
+    protected override string Parameter(int n) { return "@mysql" + n; }
+    protected override string PagingSql { get { return "FROM PageItem"; } }
+    protected override string[] WebNames { get { return new[] { "DeptWebPageList_StartIndex", "DeptWebPageList_EndIndex", "DeptWebPageList_CurSumCount" }; } }
+
+    protected override string[] ProcedureDdl
+    {
+        get
+        {
+            return new[]
+            {
+                "DROP PROCEDURE IF EXISTS add_item",
+                "CREATE PROCEDURE add_item(IN item_name VARCHAR(20)) INSERT INTO PageItem(Name) VALUES (item_name)",
+                "DROP PROCEDURE IF EXISTS items_from",
+                "CREATE PROCEDURE items_from(IN min_id INT) SELECT * FROM PageItem WHERE Id >= min_id ORDER BY Id"
+            };
+        }
+    }
+}
+
+public class MssqlEngineTests : ProcedureEngineJobs
+{
+    private readonly DB db = new MSSQL(Support.ConnectionString("MSSQL"));
+
+    protected override DB Db { get { return db; } }
+    protected override string IdentityKey { get { return "INT IDENTITY(1,1) PRIMARY KEY"; } }
+    protected override string Parameter(int n) { return "@P" + n; }
+    protected override string PagingSql { get { return "SELECT * FROM PageItem"; } }
+    protected override string[] WebNames { get { return new[] { "pagestart", "pageend", "sumcount" }; } }
+    protected override Field Condition { get { return new Field("Id", true, "PageItem").BiggerThan(0); } }
+    protected override string ProcedureParameter(string name) { return "@" + name; }
+
+    protected override string[] ProcedureDdl
+    {
+        get
+        {
+            return new[]
+            {
+                "CREATE OR ALTER PROCEDURE add_item @item_name NVARCHAR(20) AS INSERT INTO PageItem(Name) VALUES (@item_name)",
+                "CREATE OR ALTER PROCEDURE items_from @min_id INT AS SELECT * FROM PageItem WHERE Id >= @min_id ORDER BY Id"
+            };
+        }
+    }
+}
