@@ -46,8 +46,8 @@ public abstract class EngineJobs
         {
             Db.ExecuteOneSql("DROP TABLE IF EXISTS " + table);
         }
-        Db.ExecuteOneSql("CREATE TABLE PageItem(Id " + IdentityKey + ", Name VARCHAR(20))");
-        Db.ExecuteOneSql("CREATE TABLE JoinCustomer(CustomerId INT PRIMARY KEY, CustomerName VARCHAR(20))");
+        Db.ExecuteOneSql("CREATE TABLE PageItem(Id " + IdentityKey + ", Name TEXT)");
+        Db.ExecuteOneSql("CREATE TABLE JoinCustomer(CustomerId INT PRIMARY KEY, CustomerName TEXT)");
         Db.ExecuteOneSql("CREATE TABLE JoinOrder(OrderId INT PRIMARY KEY, OwnerId INT, Amount DECIMAL(10,2))");
     }
 

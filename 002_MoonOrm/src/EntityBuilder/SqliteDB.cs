@@ -64,7 +64,7 @@ namespace Moon.Orm.EntityBuilder
         public override bool TableIsCompositePK(string tableName)
         {
             string sqlTbaleInfo = "pragma   table_info (" + QuoteName(tableName) + ")";
-            var key = string.Join(",", DbEngine.GetDataTable(sqlTbaleInfo).Select("pk!=0", "pk").Select(r => r["name"].ToString()));
+            var key = string.Join(",", DbEngine.GetDataTable(sqlTbaleInfo).Select("pk<>0", "pk").Select(r => r["name"].ToString()));
             bool res = key.Contains(",");
             return res;
         }
@@ -72,7 +72,7 @@ namespace Moon.Orm.EntityBuilder
         public override string GetPrimaryKeyName(string tableName)
         {
             string sqlTbaleInfo = "pragma   table_info (" + QuoteName(tableName) + ")";
-            var key = string.Join(",", DbEngine.GetDataTable(sqlTbaleInfo).Select("pk!=0", "pk").Select(r => r["name"].ToString()));
+            var key = string.Join(",", DbEngine.GetDataTable(sqlTbaleInfo).Select("pk<>0", "pk").Select(r => r["name"].ToString()));
             // A comma-joined key name becomes one identifier, e.g. "a,b" becomes "a_b".
             var pkName = key.Replace(',', '_');
             return pkName;
@@ -81,7 +81,7 @@ namespace Moon.Orm.EntityBuilder
         public string GetPrimaryKeyType(string tableName)
         {
             string sqlTbaleInfo = "pragma   table_info (" + QuoteName(tableName) + ")";
-            var key = DbEngine.GetDataTable(sqlTbaleInfo).Select("pk!=0")[0]["type"].ToString();
+            var key = DbEngine.GetDataTable(sqlTbaleInfo).Select("pk<>0")[0]["type"].ToString();
             var pkName = key;
             return pkName;
         }
@@ -172,7 +172,7 @@ namespace Moon.Orm.EntityBuilder
             string sqlTbaleInfo = "pragma   table_info (" + QuoteName(tableName) + ")";
             // The type is upper-cased before the compare, so "integer" counts as identity but
             // "INT" or "BIGINT" does not.
-            var dataTypStr = DbEngine.GetDataTable(sqlTbaleInfo).Select("pk!=0")[0]["type"].ToString().ToUpper();
+            var dataTypStr = DbEngine.GetDataTable(sqlTbaleInfo).Select("pk<>0")[0]["type"].ToString().ToUpper();
             if (dataTypStr == "INTEGER")
             {
                 return true;
