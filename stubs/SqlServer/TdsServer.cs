@@ -358,7 +358,6 @@ namespace SqlServerStandIn
         /// </summary>
         private void Execute(string sql, List<KeyValuePair<string, object>> parameters, bool inProc)
         {
-            byte doneToken = inProc ? (byte)0xFF : (byte)0xFD;
             long affected = -1;
             try
             {
@@ -401,7 +400,7 @@ namespace SqlServerStandIn
             catch (Exception ex)
             {
                 Error(ex.Message);
-                Done(inProc ? (byte)0xFE : doneToken, 0x02, 0, 0);
+                Done(inProc ? (byte)0xFE : (byte)0xFD, 0x02, 0, 0);
                 return;
             }
             if (inProc)
