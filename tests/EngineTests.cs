@@ -1,5 +1,7 @@
 using System;
+using System.Data.SQLite;
 using System.IO;
+using System.Text;
 using Moon.Orm;
 using Xunit;
 
@@ -24,6 +26,38 @@ public class SqliteEngineTests : EngineJobs, IDisposable
     protected override string PagingSql { get { return "PageItem"; } }
     protected override string[] WebNames { get { return new[] { PageConst.PageIndex, PageConst.PageSize, PageConst.TotalCount }; } }
     protected override Field Condition { get { return new Field("Id", true, "PageItem").BiggerThan(0); } }
+
+    [Fact]
+    public void PasswordFilesAreWrittenEncrypted()
+    {
+        // A program whose config file sets DBPassword: an application domain of its own with that file.
+        string config = file + ".config";
+        File.WriteAllText(config, "<configuration><appSettings><add key=\"DBPassword\" value=\"moontest\" /></appSettings></configuration>");
+        AppDomainSetup setup = AppDomain.CurrentDomain.SetupInformation;
+        setup.ConfigurationFile = config;
+        AppDomain program = AppDomain.CreateDomain("DBPassword", null, setup);
+        try
+        {
+            program.SetData("file", file);
+            program.DoCallBack(WriteRowsWithThePassword);
+            Assert.Equal(2L, program.GetData("count"));
+        }
+        finally
+        {
+            AppDomain.Unload(program);
+            File.Delete(config);
+        }
+        Assert.NotEqual("SQLite format 3", Encoding.ASCII.GetString(File.ReadAllBytes(file), 0, 15));
+        Assert.Throws<SQLiteException>(() => db.GetFirstData("SELECT COUNT(*) FROM PageItem"));
+    }
+
+    private static void WriteRowsWithThePassword()
+    {
+        DB encrypted = new SQLITE((string)AppDomain.CurrentDomain.GetData("file"));
+        encrypted.ExecuteOneSql("CREATE TABLE PageItem(Id INTEGER PRIMARY KEY, Name TEXT)");
+        encrypted.ExecuteOneSql("INSERT INTO PageItem(Name) VALUES ('a'), ('b')");
+        AppDomain.CurrentDomain.SetData("count", Convert.ToInt64(encrypted.GetFirstData("SELECT COUNT(*) FROM PageItem")));
+    }
 }
 
 public class PostgreSqlEngineTests : ProcedureEngineJobs

@@ -1019,12 +1019,11 @@ namespace Moon.Orm
 
 			//接着构造左表的
 			string leftcontent = typeof(LeftT).Name;
+			sql.Append(" from " + leftcontent + " ");
 			//接着构造右表的
 			//开始构造相应的right的表参数
 			string rightcontent = typeof(RightT).Name;
-			//SQLite 3.28(System.Data.SQLite 1.0.111)没有right join,右表left join左表得到相同的行
-			sql.Append(" from " + rightcontent + " ");
-			sql.Append(" left join " + leftcontent + " ");
+			sql.Append(" right join " + rightcontent + " ");
 			//查找相应的关键字.
 			sql.Append(" on " + onCondition.WhereContent + " ");
 			//添加where条件语句
