@@ -35,11 +35,6 @@ public abstract class EngineJobs
         get { return Support.Where("PageItem", "Id", "Id > 0"); }
     }
 
-    protected virtual string InsertReturningId
-    {
-        get { return "INSERT INTO PageItem(Name) VALUES (" + Parameter(1) + ")"; }
-    }
-
     protected void CreateTables()
     {
         foreach (string table in new[] { "PageItem", "JoinCustomer", "JoinOrder" })
@@ -105,9 +100,10 @@ public abstract class EngineJobs
         string insert = "INSERT INTO PageItem(Name) VALUES (" + Parameter(1) + ")";
         Db.ExecuteSqlByParameters(new Dictionary<string, object> { { "Name", "plain" } }, insert, false, 2);
         Db.ExecuteSqlByParameters(new Dictionary<string, object> { { "Name", "in transaction" } }, insert, true, 2);
-        object id = Db.ExecuteSqlByParameters(new Dictionary<string, object> { { "Name", "third" } }, InsertReturningId, false, 1);
+        object id = Db.ExecuteSqlByParameters(new Dictionary<string, object> { { "Name", "third" } }, insert, false, 1);
         Assert.Equal(3L, Convert.ToInt64(id));
-        Assert.Equal("in transaction", Db.GetFirstData("SELECT Name FROM PageItem WHERE Id = 2"));
+        Db.ExecuteSqlByParameters(new Dictionary<string, object> { { "Name", "renamed" }, { "Id", 1 } }, "UPDATE PageItem SET Name = " + Parameter(1) + " WHERE Id = " + Parameter(2), false, 2);
+        Assert.Equal(new[] { "renamed", "in transaction", "third" }, Db.GetDataTable("SELECT Name FROM PageItem ORDER BY Id").Rows.Cast<DataRow>().Select(r => (string)r[0]));
         Assert.Throws<ArgumentException>(() => Db.ExecuteSqlByParameters(new Dictionary<string, object>(), insert, false, 2));
     }
 
@@ -138,16 +134,17 @@ public abstract class EngineJobs
         Field pk = new Field("Id", true, "PageItem");
         try
         {
-            using (DbConnection conn = Db.GetOpenDbConnection())
+            // The caller's connection is closed: the first call opens it.
+            using (DbConnection conn = Db.GetDbConnection())
             {
                 foreach (int[] page in Pages)
                 {
                     int[] expected = Support.Range(page[2], page[3]);
                     string positions = WebNames[0] + "=" + page[0] + "&" + WebNames[1] + "=" + page[1];
-                    Support.WebRequest(positions);
-                    Assert.Equal(expected, Support.Ids(Db.GetWebPagedListDesc<PageItem>(pk, Condition)));
-                    Assert.Equal(expected, Support.Ids(Db.GetWebPagedListDesc<PageItem>(pk, Condition, conn)));
                     Support.WebRequest(positions + "&" + WebNames[2] + "=25");
+                    Assert.Equal(expected, Support.Ids(Db.GetWebPagedListDesc<PageItem>(pk, Condition, conn)));
+                    Assert.Equal(expected, Support.Ids(Db.GetWebPagedListDesc<PageItem>(pk, Condition)));
+                    Support.WebRequest(positions);
                     Assert.Equal(expected, Support.Ids(Db.GetWebPagedListDesc<PageItem>(pk, Condition)));
                     Assert.Equal(expected, Support.Ids(Db.GetWebPagedListDesc<PageItem>(pk, Condition, conn)));
                 }

@@ -1,4 +1,5 @@
 using System;
+using System.Data.Common;
 using System.Data.SQLite;
 using System.IO;
 using System.Text;
@@ -25,7 +26,27 @@ public class SqliteEngineTests : EngineJobs, IDisposable
     protected override string Parameter(int n) { return "@param" + n; }
     protected override string PagingSql { get { return "PageItem"; } }
     protected override string[] WebNames { get { return new[] { PageConst.PageIndex, PageConst.PageSize, PageConst.TotalCount }; } }
-    protected override Field Condition { get { return new Field("Id", true, "PageItem").BiggerThan(0); } }
+    protected override Field Condition { get { return Field.ALL_WHERE; } }
+
+    [Fact]
+    public void CountsAndPagesOnTheCallersConnectionSeeItsTransaction()
+    {
+        using (DbConnection conn = db.GetOpenDbConnection())
+        {
+            // The table too is only in the transaction: another connection does not find it.
+            DbTransaction tran = conn.BeginTransaction();
+            db.ExecuteOneSql("CREATE TABLE PageItem(Id " + IdentityKey + ", Name TEXT)", conn);
+            for (int i = 1; i <= 25; i++)
+            {
+                db.ExecuteOneSql("INSERT INTO PageItem(Name) VALUES ('n" + i + "')", conn);
+            }
+            Assert.Equal(25L, Convert.ToInt64(db.GetFirstData("SELECT COUNT(*) FROM PageItem", conn)));
+            Field pk = new Field("Id", true, "PageItem");
+            Assert.Equal(Support.Range(25, 16), Support.Ids(db.GetPagedListDesc<PageItem>(1, 10, pk, Condition, conn)));
+            Assert.Equal(Support.Range(25, 16), Support.Ids(db.GetPagedListDesc<PageItem>(1, 10, pk, PagingSql, conn)));
+            tran.Rollback();
+        }
+    }
 
     [Fact]
     public void PasswordFilesAreWrittenEncrypted()
@@ -69,7 +90,6 @@ public class PostgreSqlEngineTests : ProcedureEngineJobs
     protected override string Parameter(int n) { return "@p" + n; }
     protected override string PagingSql { get { return "SELECT * FROM PageItem"; } }
     protected override string[] WebNames { get { return new[] { "startIndex", "endIndex", "sumCount" }; } }
-    protected override string InsertReturningId { get { return base.InsertReturningId + " RETURNING Id"; } }
 
     protected override string[] ProcedureDdl
     {

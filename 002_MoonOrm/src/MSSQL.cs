@@ -174,6 +174,10 @@ namespace Moon.Orm
 		public override DbDataReader GetDbDataReader(string cmdString, DbConnection conn)
 		{
 			DbCommand dbCommand = this.GetDbCommand(cmdString, conn);
+			if (dbCommand.Connection.State == ConnectionState.Closed)
+			{
+				dbCommand.Connection.Open();
+			}
 			return dbCommand.ExecuteReader();
 		}
 		public override DbConnection GetDbConnection()

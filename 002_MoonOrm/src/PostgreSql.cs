@@ -316,6 +316,10 @@ namespace Moon.Orm
             if (parameters == null || parameters.Count == 0)
                 throw new System.ArgumentException("parameters不能为null或爲无元素字典empty！");//全局抛出异常
 
+            if (type == 1)
+            {
+                sql += ";select lastval()";
+            }
             NpgsqlCommand cmd = (NpgsqlCommand)this.GetDbCommand(sql);
             int index = 1;
             foreach (KeyValuePair<string, object> kv in parameters)
@@ -707,6 +711,10 @@ namespace Moon.Orm
             if (parameters == null || parameters.Count == 0)
                 throw new System.ArgumentException("parameters不能为null或爲无元素字典empty！");//全局抛出异常
 
+            if (type == 1)
+            {
+                sql += ";select lastval()";
+            }
             NpgsqlCommand cmd = (NpgsqlCommand)this.GetDbCommand(sql, conn);
             int index = 1;
             foreach (KeyValuePair<string, object> kv in parameters)
@@ -739,6 +747,10 @@ namespace Moon.Orm
             if (parameters == null || parameters.Count == 0)
                 throw new System.ArgumentException("parameters不能为null或爲无元素字典empty！");//全局抛出异常
 
+            if (type == 1)
+            {
+                sql += ";select lastval()";
+            }
             NpgsqlCommand cmd = (NpgsqlCommand)this.GetDbCommand(sql, tran);
             int index = 1;
             foreach (KeyValuePair<string, object> kv in parameters)

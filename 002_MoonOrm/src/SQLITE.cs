@@ -55,7 +55,7 @@ namespace Moon.Orm
 			long start = sumCount - startIndex + 1;
 			long end = sumCount - endIndex + 1;
 			long limit = start - end + 1;
-			string sql = "select * from " + condition.TableName + " where " + condition.WhereContent + " order by " + primaryKey.FieldName + " desc limit " + (sumCount - start) + ", " + limit;
+			string sql = "select * from " + primaryKey.TableName + " where " + condition.WhereContent + " order by " + primaryKey.FieldName + " desc limit " + (sumCount - start) + ", " + limit;
 			DBFactory.CurrentSql = sql;
 			DbDataReader reader = GetDbDataReader(sql);
 			List<T> listT = new List<T>();
@@ -185,7 +185,7 @@ namespace Moon.Orm
 		/// <returns>返回查询结构</returns>
 		public override List<T> GetPagedListDesc<T>(int startIndex, int endIndex, Field primaryKey, Field onlyMark)
 		{
-			object result = this.GetFirstData("select count(*) from " + onlyMark.TableName + " where " + onlyMark.WhereContent);
+			object result = this.GetFirstData("select count(*) from " + primaryKey.TableName + " where " + onlyMark.WhereContent);
 			long counts = Convert.ToInt64(result);
 			long start = counts - endIndex + 1;
 			long end = counts - startIndex + 1;
@@ -195,7 +195,7 @@ namespace Moon.Orm
 			}
 			long limit = endIndex - startIndex + 1;
 
-			string sql = "select * from " + onlyMark.TableName + " where " + onlyMark.WhereContent + " order by " + primaryKey.FieldName + " desc limit " + (counts - end) + ", " + limit;
+			string sql = "select * from " + primaryKey.TableName + " where " + onlyMark.WhereContent + " order by " + primaryKey.FieldName + " desc limit " + (counts - end) + ", " + limit;
 			DBFactory.CurrentSql = sql;
 			DbDataReader reader = GetDbDataReader(sql);
 			List<T> listT = new List<T>();
@@ -478,7 +478,7 @@ namespace Moon.Orm
 			long start = sumCount - startIndex + 1;
 			long end = sumCount - endIndex + 1;
 			long limit = start - end + 1;
-			string sql = "select * from " + condition.TableName + " where " + condition.WhereContent + " order by " + primaryKey.FieldName + " desc limit " + (sumCount - start) + ", " + limit;
+			string sql = "select * from " + primaryKey.TableName + " where " + condition.WhereContent + " order by " + primaryKey.FieldName + " desc limit " + (sumCount - start) + ", " + limit;
 			DBFactory.CurrentSql = sql;
 			DbDataReader reader = GetDbDataReader(sql, conn);
 			List<T> listT = new List<T>();
@@ -560,7 +560,7 @@ namespace Moon.Orm
 			//首先得到总共多少条记录
 			string countsql = "select count(*) from " + sqlsForTempTable + " as tempsql";
 			//得到总记录数
-			long counts = Convert.ToInt64(this.GetFirstData(countsql));
+			long counts = Convert.ToInt64(this.GetFirstData(countsql, conn));
 			//限定分页规则,降序
 			long start = counts - startIndex + 1;
 			long end = counts - endIndex + 1;
@@ -614,7 +614,7 @@ namespace Moon.Orm
 		public override List<T> GetPagedListDesc<T>(int startIndex, int endIndex, Field primaryKey, Field condition, DbConnection conn)
 		{
 			//首先得到总共多少条记录
-			object totalResult = this.GetFirstData("select count(*) from " + condition.TableName + " where " + condition.WhereContent);
+			object totalResult = this.GetFirstData("select count(*) from " + primaryKey.TableName + " where " + condition.WhereContent, conn);
 			//得到总记录数
 			long counts = Convert.ToInt64(totalResult);
 			//限定分页规则
@@ -626,7 +626,7 @@ namespace Moon.Orm
 			}
 			long limit = endIndex - startIndex + 1;
 			//重新构造sql语句
-			string sql = "select * from " + condition.TableName + " where " + condition.WhereContent + " order by " + primaryKey.FieldName + " desc limit " + (counts - end) + ", " + limit;
+			string sql = "select * from " + primaryKey.TableName + " where " + condition.WhereContent + " order by " + primaryKey.FieldName + " desc limit " + (counts - end) + ", " + limit;
 			DBFactory.CurrentSql = sql;
 			//构造成新的datareader
 			DbDataReader reader = GetDbDataReader(sql, conn);
@@ -649,13 +649,12 @@ namespace Moon.Orm
 		public override object GetFirstData(string cmdString, DbConnection conn)
 		{
 			DBFactory.CurrentSql = cmdString;
-			DbCommand cmd = GetDbCommand(cmdString);
+			DbCommand cmd = GetDbCommand(cmdString, conn);
 			if (cmd.Connection.State != ConnectionState.Open)
 			{
 				cmd.Connection.Open();
 			}
 			object obj = cmd.ExecuteScalar();
-			cmd.Connection.Close();
 			return obj;
 		}
 		/// <summary>
