@@ -141,7 +141,7 @@ public class EntityTests : IDisposable
 
     private void CreateBuilderTables()
     {
-        db.ExecuteOneSql("CREATE TABLE BItem(Id INTEGER PRIMARY KEY, Name VARCHAR(20) NOT NULL, Note TEXT, Price FLOAT)");
+        db.ExecuteOneSql("CREATE TABLE BItem(Id INTEGER PRIMARY KEY AUTOINCREMENT, Name VARCHAR(20) NOT NULL, Note TEXT, Price FLOAT)");
         db.ExecuteOneSql("CREATE TABLE BPair(A INT, B INT, Label CHAR(5), PRIMARY KEY(A, B))");
     }
 
@@ -163,7 +163,7 @@ public class EntityTests : IDisposable
         Assert.True(item.AllFields["Note"].IsAllowNull);
         Assert.Equal(4, builder.GetTablesDataTableStruct("BItem").Rows.Count);
         string entity = builder.GenerateOneEntity("BItem");
-        Assert.Contains("public Int64 Id", entity);
+        Assert.Contains("public Int64? Id", entity);
         Assert.Contains("public String Name", entity);
         Assert.Contains("public Double Price", entity);
         Assert.Contains("public static SearchPrams A_B", builder.GenerateOneEntitySet("BPair"));
@@ -181,7 +181,7 @@ public class EntityTests : IDisposable
         Assert.Equal("A_B", builder.GetPrimaryKeyName("BPair"));
         string entity = builder.GenerateOneEntity("BItem");
         Assert.Contains("export module BItem", entity);
-        Assert.Contains("public Int64 Id", entity);
+        Assert.Contains("public Int64? Id", entity);
         Assert.Contains("export var A_B", builder.GenerateOneEntitySet("BPair"));
         Assert.StartsWith("//实体模型", builder.GetYourModel());
         Assert.Equal(new[] { "BItem", "BPair" }, ((IDB)builder).GetDBsAllTableList("Data Source=" + file, null));
@@ -290,7 +290,7 @@ public class ServerBuilderTests
         string entity = builder.GenerateOneEntity("bitem");
         Assert.Contains("public Int32\tid{get;set;}", entity);
         Assert.Contains("public Decimal\tprice{get;set;}", entity);
-        Assert.Contains("public Boolean\tflag{get;set;}", entity);
+        Assert.Contains("public Boolean?\tflag{get;set;}", entity);
         Assert.Contains("getBy_a_b", builder.GenerateOneEntitySet("bpair"));
         Assert.Contains("public class bitem:\tModelBase", builder.GetYourModel());
         Assert.Contains("bpair", ((IDB)builder).GetDBsAllTableList(connection, null));

@@ -83,6 +83,7 @@ namespace Moon.Orm
 		{
 			Field result = new Field(null, false, f1.TableName);
 			result.FieldName = f1.T_FieldName + " + " + f2.T_FieldName;
+			result.WhereContent = result.FieldName;
 			return result;
 		}
 

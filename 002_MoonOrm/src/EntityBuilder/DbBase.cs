@@ -44,23 +44,23 @@ namespace Moon.Orm.EntityBuilder
         /// </summary>
         protected string ToNullAbleString(bool isAllowNull, string typeName)
         {
-            // Lowercasing lets type names such as "Int" or "BOOL" match the cases below. A null
+            // Lowercasing lets DbType names such as "Int32" or "Boolean" match the cases below. A null
             // type name throws here.
             typeName = typeName.ToLower();
             switch (typeName)
             {
-                case "bool":
-                case "int":
-                case "long":
-                    // The type name variable is reused to hold the nullable suffix for bool, int
-                    // and long. Every other type gets an empty suffix.
+                case "boolean":
+                case "int32":
+                case "int64":
+                    // The type name variable is reused to hold the nullable suffix for Boolean, Int32
+                    // and Int64. Every other type gets an empty suffix.
                     typeName = "?";
                     break;
                 default:
                     typeName = String.Empty;
                     break;
             }
-            return isAllowNull && typeName != "?" ? "" : "";
+            return isAllowNull && typeName == "?" ? "?" : "";
         }
 
         /// <summary>

@@ -27,9 +27,9 @@ namespace Moon.Orm.EntityBuilder
             TableNameList = new List<string>();
 
             // Tables are read once here, in rootpage order, and that order fixes the order of
-            // entities in GetYourModel. No name filter is applied, so SQLite's own tables such as
-            // sqlite_sequence are listed too.
-            string sqlStr = "SELECT name FROM sqlite_master WHERE type='table' order by rootpage;";
+            // entities in GetYourModel. SQLite's own sqlite_sequence (AUTOINCREMENT counters, no
+            // key) is left out.
+            string sqlStr = "SELECT name FROM sqlite_master WHERE type='table' and not name = 'sqlite_sequence' order by rootpage;";
             var dr = DbEngine.GetDbDataReader(sqlStr);
             while (dr.Read())
             {
@@ -46,7 +46,7 @@ namespace Moon.Orm.EntityBuilder
 
         public override List<string> GetDBsAllTableList(string linkString, string databaseName)
         {
-            string sqlStr = "SELECT name FROM sqlite_master WHERE type='table' order by rootpage;";
+            string sqlStr = "SELECT name FROM sqlite_master WHERE type='table' and not name = 'sqlite_sequence' order by rootpage;";
 
 
             // This opens its own connection from linkString rather than using DbEngine.
