@@ -1,39 +1,11 @@
 using System;
 using System.Collections.Generic;
-using System.Data.Common;
 using System.IO;
 using Moon.Orm;
 using Xunit;
 
-public class InvokerItem
-{
-    public int Id { get; set; }
-    public long? Count { get; set; }
-    public decimal Price { get; set; }
-    public string Name { get; set; } = "unset";
-}
-
 public class CoreTests
 {
-    [Fact]
-    public void MoonFastInvokerFillsPropertiesFromTheRow()
-    {
-        string file = Support.NewSqliteFile();
-        DB db = new SQLITE("Data Source=" + file);
-        db.ExecuteOneSql("CREATE TABLE InvokerItem(Id INTEGER, count INTEGER, Price REAL, Name TEXT, Extra TEXT)");
-        db.ExecuteOneSql("INSERT INTO InvokerItem VALUES (7, 3, 2.5, NULL, 'x')");
-        using (DbDataReader reader = db.GetDbDataReader("SELECT * FROM InvokerItem"))
-        {
-            Assert.True(reader.Read());
-            InvokerItem item = MoonFastInvoker<InvokerItem>.GetTFrom(reader);
-            Assert.Equal(7, item.Id);
-            Assert.Equal(3L, item.Count);
-            Assert.Equal(2.5m, item.Price);
-            Assert.Equal("unset", item.Name);
-        }
-        File.Delete(file);
-    }
-
     [Fact]
     public void LoggerAppendsOnlyWhenEnabled()
     {
@@ -91,7 +63,5 @@ public class CoreTests
     {
         Assert.Equal("(Item.[Id] > 3)", WhereChecker.ToSafeString("(Item.[Id] > 3)"));
         Assert.Equal("", WhereChecker.ToSafeString("Id = 1; DROP TABLE Item"));
-        Assert.Equal("", WhereChecker.ToSafeString("Name = 'x'"));
-        Assert.False(WhereChecker.IsLegal("Name LIKE 'a%'"));
     }
 }

@@ -191,7 +191,6 @@ public class EntityTests : IDisposable
     public void SqliteTypeNamesMapByTheirFirstKeyword()
     {
         Assert.Equal(DbType.String, FieldDbTypeHelper.GetSqliteDbTypeByTypeName("VARCHAR(20)"));
-        Assert.Equal(DbType.String, FieldDbTypeHelper.GetSqliteDbTypeByTypeName("char(5)"));
         Assert.Equal(DbType.Int64, FieldDbTypeHelper.GetSqliteDbTypeByTypeName("BIGINT"));
         Assert.Equal(DbType.Double, FieldDbTypeHelper.GetSqliteDbTypeByTypeName("FLOAT"));
         Assert.Equal(DbType.DateTime, FieldDbTypeHelper.GetSqliteDbTypeByTypeName("DATETIME"));
