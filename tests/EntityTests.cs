@@ -6,6 +6,7 @@ using System.Data.Common;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using Moon.Orm;
 using Moon.Orm.EntityBuilder;
 using moontemp;
@@ -296,13 +297,27 @@ public class ServerBuilderTests
     }
 
     [Fact]
-    public void SqlServerBuilderListsTheUserTables()
+    public void SqlServerBuilderWritesEntitiesFromTheSchema()
     {
         string connection = Support.ConnectionString("MSSQL");
         DB db = new Moon.Orm.MSSQL(connection);
-        Create(db, "DROP TABLE IF EXISTS BItem", "CREATE TABLE BItem(Id INT IDENTITY(1,1) PRIMARY KEY, Name NVARCHAR(20))");
+        Create(db, "DROP TABLE IF EXISTS BItem",
+            "CREATE TABLE BItem(Id INT IDENTITY(1,1) PRIMARY KEY, Name NVARCHAR(20) NOT NULL, Price DECIMAL(10,2), Flag BIT, Created DATETIME)");
         Moon.Orm.EntityBuilder.MSSQL builder = new Moon.Orm.EntityBuilder.MSSQL("Model", "Set", db);
         Assert.Contains("BItem", builder.TableNameList);
         Assert.Equal(builder.TableNameList, ((IDB)builder).GetDBsAllTableList(connection, "moontest"));
+        Assert.Equal("Id", builder.GetPrimaryKeyName("BItem"));
+        Assert.True(builder.GetIsIdentityPrimaryKey("Id", "BItem"));
+        Assert.False(builder.GetIsIdentityPrimaryKey("Name", "BItem"));
+        TableStruct item = builder.GetOneTableStruct("BItem");
+        Assert.Equal(new[] { "Id int False", "Name nvarchar False", "Price decimal True", "Flag bit True", "Created datetime True" },
+            item.AllFields.Values.Select(f => f.FieldName + " " + f.FieldType + " " + f.IsAllowNull));
+        Assert.Equal(5, builder.GetTablesDataTableStruct("BItem").Rows.Count);
+        string entity = builder.GenerateOneEntity("BItem");
+        foreach (string member in new[] { "Int32 Id", "String Name", "Decimal Price", "Boolean? Flag", "DateTime Created" })
+        {
+            // Each column is written twice, both times as type and name.
+            Assert.Equal(2, Regex.Matches(entity, Regex.Escape("public " + member + " { ")).Count);
+        }
     }
 }

@@ -10,6 +10,8 @@ namespace SqlServerStandIn
         private static readonly Regex CreateProcedure = new Regex(@"^\s*create\s+(?:or\s+alter\s+)?proc(?:edure)?\s+(?<name>[\[\]\w.]+)(?<params>.*?)\s+as\s+(?<body>.+)$", RegexOptions.IgnoreCase | RegexOptions.Singleline);
         private static readonly Regex Identity = new Regex(@"@@identity\b|\bscope_identity\(\)", RegexOptions.IgnoreCase);
         private static readonly Regex IdentityColumn = new Regex(@"\b(?:big)?int\s+identity\s*(?:\(\s*\d+\s*,\s*\d+\s*\))?\s+primary\s+key\b", RegexOptions.IgnoreCase);
+        private static readonly Regex CatalogView = new Regex(@"\b(sys|INFORMATION_SCHEMA)\.(\w+)", RegexOptions.IgnoreCase);
+        private static readonly Regex PrimaryKeys = new Regex(@"^\s*exec(?:ute)?\s+sp_pkeys\s+N?('(?:[^']|'')*')\s*;?\s*$", RegexOptions.IgnoreCase);
 
         /// <summary>
         /// CREATE [OR ALTER] PROCEDURE name [@parameters] AS statements: the name and the statements.
@@ -30,9 +32,13 @@ namespace SqlServerStandIn
         /// @@IDENTITY becomes last_insert_rowid(), an INT IDENTITY PRIMARY KEY column SQLite's
         /// INTEGER PRIMARY KEY AUTOINCREMENT, and SELECT TOP n becomes a LIMIT n at the end of
         /// that SELECT (before the parenthesis that closes it, or at the end of the statement).
+        /// sys.x and INFORMATION_SCHEMA.x name the session's catalog views sys_x and
+        /// INFORMATION_SCHEMA_x, and EXEC sp_pkeys 'table' reads its view sp_pkeys.
         /// </summary>
         public static string ToSqlite(string sql)
         {
+            sql = PrimaryKeys.Replace(sql, "SELECT * FROM sp_pkeys WHERE TABLE_NAME = $1 ORDER BY KEY_SEQ");
+            sql = CatalogView.Replace(sql, "$1_$2");
             sql = Identity.Replace(sql, "last_insert_rowid()");
             sql = IdentityColumn.Replace(sql, "INTEGER PRIMARY KEY AUTOINCREMENT");
             StringBuilder result = new StringBuilder();

@@ -240,7 +240,57 @@ namespace SqlServerStandIn
             Run("PRAGMA journal_mode=WAL; PRAGMA busy_timeout=10000;"
                 + "CREATE TABLE IF NOT EXISTS _procedures(name TEXT PRIMARY KEY COLLATE NOCASE, body TEXT);"
                 + "CREATE TEMP VIEW sysobjects AS SELECT name, 'U' AS type, rowid AS id FROM main.sqlite_master WHERE type = 'table' AND name NOT LIKE 'sqlite!_%' ESCAPE '!' AND name <> '_procedures'"
-                + " UNION ALL SELECT name, 'P', rowid FROM main._procedures;");
+                + " UNION ALL SELECT name, 'P', rowid FROM main._procedures;"
+                // The catalog the entity builder reads, from the file's own tables: SQL Server's type
+                // names and ids (sysname shares nvarchar's), each column's declared type (INTEGER is
+                // T-SQL's int), and bits typed BIT for is_nullable and is_identity (the key made from
+                // INT IDENTITY).
+                + "CREATE TEMP TABLE sys_types(name NVARCHAR(128), system_type_id TINYINT);"
+                + "INSERT INTO sys_types VALUES ('image', 34), ('text', 35), ('uniqueidentifier', 36), ('time', 41), ('datetime2', 42), ('tinyint', 48),"
+                + " ('smallint', 52), ('int', 56), ('smalldatetime', 58), ('real', 59), ('money', 60), ('datetime', 61), ('float', 62), ('ntext', 99),"
+                + " ('bit', 104), ('decimal', 106), ('numeric', 108), ('smallmoney', 122), ('bigint', 127), ('varbinary', 165), ('varchar', 167),"
+                + " ('char', 175), ('nvarchar', 231), ('sysname', 231), ('nchar', 239), ('xml', 241);"
+                + "CREATE TEMP TABLE sys_bits(value BIT); INSERT INTO sys_bits VALUES (0), (1);"
+                + "CREATE TEMP VIEW sys_tables AS SELECT name, id AS object_id FROM sysobjects WHERE type = 'U';"
+                + "CREATE TEMP VIEW sys_columns AS SELECT t.object_id, c.name, c.cid + 1 AS column_id, y.system_type_id, n.value AS is_nullable, i.value AS is_identity"
+                + " FROM sys_tables t JOIN pragma_table_info(t.name) c"
+                + " LEFT JOIN sys_types y ON y.name = replace(lower(rtrim(substr(c.type, 1, instr(c.type || '(', '(') - 1))), 'integer', 'int') AND y.name <> 'sysname'"
+                + " JOIN sys_bits n ON n.value = (c.\"notnull\" = 0 AND c.pk = 0)"
+                + " JOIN sys_bits i ON i.value = (c.pk = 1 AND (SELECT sql FROM main.sqlite_master WHERE name = t.name) LIKE '%AUTOINCREMENT%');"
+                + "CREATE TEMP VIEW INFORMATION_SCHEMA_COLUMNS AS SELECT t.name AS TABLE_NAME, c.name AS COLUMN_NAME FROM sys_tables t JOIN sys_columns c ON c.object_id = t.object_id;"
+                + "CREATE TEMP VIEW sp_pkeys AS SELECT '" + database.Replace("'", "''") + "' AS TABLE_QUALIFIER, 'dbo' AS TABLE_OWNER, t.name AS TABLE_NAME,"
+                + " c.name AS COLUMN_NAME, c.pk AS KEY_SEQ, 'PK_' || t.name AS PK_NAME FROM sys_tables t JOIN pragma_table_info(t.name) c WHERE c.pk > 0;");
+            db.BindFunction(new SQLiteFunctionAttribute("OBJECT_ID", 1, FunctionType.Scalar), new CatalogFunction(this, "SELECT object_id FROM sys_tables WHERE name = @p1"));
+            db.BindFunction(new SQLiteFunctionAttribute("COLUMNPROPERTY", 3, FunctionType.Scalar), new CatalogFunction(this, "SELECT is_identity FROM sys_columns WHERE object_id = @p1 AND name = @p2 AND @p3 = 'IsIdentity'"));
+        }
+
+        /// <summary>
+        /// A catalog function of SQL Server (OBJECT_ID, COLUMNPROPERTY's IsIdentity), answered by a
+        /// query on the catalog views with its arguments as @p1, @p2, ...
+        /// </summary>
+        private class CatalogFunction : SQLiteFunction
+        {
+            private readonly Session session;
+            private readonly string sql;
+
+            public CatalogFunction(Session session, string sql)
+            {
+                this.session = session;
+                this.sql = sql;
+            }
+
+            public override object Invoke(object[] args)
+            {
+                using (SQLiteCommand cmd = new SQLiteCommand(sql, session.db, session.transaction))
+                {
+                    for (int i = 0; i < args.Length; i++)
+                    {
+                        cmd.Parameters.AddWithValue("@p" + (i + 1), args[i]);
+                    }
+                    object value = cmd.ExecuteScalar();
+                    return value is bool ? (object)((bool)value ? 1 : 0) : value;
+                }
+            }
         }
 
         private void Run(string sql)

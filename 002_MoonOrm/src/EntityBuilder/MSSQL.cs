@@ -80,7 +80,7 @@ WHERE TABLE_NAME = '" + EscapeSqlLiteral(tableName) + "' AND COLUMNPROPERTY(OBJE
         public override string GetPrimaryKeyName(string tableName)
         {
             string strSQL = "exec sp_pkeys '" + EscapeSqlLiteral(tableName) + "'";
-            System.Data.DataTable dt = DbEngine.GetDataSet(strSQL).Tables[1];
+            System.Data.DataTable dt = DbEngine.GetDataSet(strSQL).Tables[0];
             // KEY_SEQ=1 picks the first key column. A table without a primary key gives an empty
             // array, and drs[0] throws IndexOutOfRangeException.
             System.Data.DataRow[] drs = dt.Select("KEY_SEQ=1");
@@ -96,7 +96,7 @@ WHERE TABLE_NAME = '" + EscapeSqlLiteral(tableName) + "' AND COLUMNPROPERTY(OBJE
         public override bool TableIsCompositePK(string tableName)
         {
             string strSQL = "exec sp_pkeys '" + EscapeSqlLiteral(tableName) + "'";
-            System.Data.DataTable dt = DbEngine.GetDataSet(strSQL).Tables[1];
+            System.Data.DataTable dt = DbEngine.GetDataSet(strSQL).Tables[0];
             System.Data.DataRow[] drs = dt.Select("KEY_SEQ=1");
             string PkeyName = drs[0]["COLUMN_NAME"].ToString();
 
@@ -156,14 +156,14 @@ WHERE TABLE_NAME = '" + EscapeSqlLiteral(tableName) + "' AND COLUMNPROPERTY(OBJE
             // The join is on system_type_id. Excluding 'sysname' drops the extra row nvarchar
             // columns would otherwise get, because sysname shares nvarchar's system_type_id. Rows
             // come back in column declaration order.
-            string sql = @"select a.name,b.name as type,a.isnullable from sys.columns a left join sys.types b on a.system_type_id=b.system_type_id where object_id=(select object_id from sys.tables where name='" + EscapeSqlLiteral(tableName) + @"') and b.name!='sysname' order by a.column_id asc";
+            string sql = @"select a.name,b.name as type,a.is_nullable from sys.columns a left join sys.types b on a.system_type_id=b.system_type_id where object_id=(select object_id from sys.tables where name='" + EscapeSqlLiteral(tableName) + @"') and b.name!='sysname' order by a.column_id asc";
 
             System.Data.Common.DbDataReader rdr = DbEngine.GetDbDataReader(sql);
             while (rdr.Read())
             {
                 string fieldName = rdr.GetString(0);
                 string fieldType = rdr.GetString(1);
-                bool isAllowNull = rdr.GetInt32(2) == 1;
+                bool isAllowNull = rdr.GetBoolean(2);
 
                 ModelField msf = new ModelField();
                 msf.FieldName = fieldName;
@@ -184,7 +184,7 @@ WHERE TABLE_NAME = '" + EscapeSqlLiteral(tableName) + "' AND COLUMNPROPERTY(OBJE
 
         public override System.Data.DataTable GetTablesDataTableStruct(string tableName)
         {
-            string sql = @"select a.name,b.name as type,a.isnullable from sys.columns a left join sys.types b on a.system_type_id=b.system_type_id where object_id=(select object_id from sys.tables where name='" + EscapeSqlLiteral(tableName) + @"') and b.name!='sysname' order by a.column_id asc";
+            string sql = @"select a.name,b.name as type,a.is_nullable from sys.columns a left join sys.types b on a.system_type_id=b.system_type_id where object_id=(select object_id from sys.tables where name='" + EscapeSqlLiteral(tableName) + @"') and b.name!='sysname' order by a.column_id asc";
 
             System.Data.DataTable dt = DbEngine.GetDataTable(sql);
             return dt;
@@ -270,7 +270,7 @@ public " + GetPrimaryKeyName(tableName) + @"
 
                 oneEntityModel.Append("		public " + typeName + ToNullAbleString(kv.Value.IsAllowNull, typeName) + " " + kv.Key + " { ");
                 oneEntityModel.AppendLine("totalFields[" + isPrimaryKeyStrLower + "] = " + kv.Key + " = new Field(index++);");
-                oneEntityModel.Append("public " + typeName + ToNullAbleString(kv.Value.IsAllowNull, typeName) + kv.Key + " { ");
+                oneEntityModel.Append("public " + typeName + ToNullAbleString(kv.Value.IsAllowNull, typeName) + " " + kv.Key + " { ");
                 oneEntityModel.Append("			set { " + kv.Key + ".V = value; }");
                 oneEntityModel.Append("			get { return (" + kv.Key + ".V); }");
 
