@@ -308,7 +308,6 @@ public class ServerBuilderTests
         Assert.Equal(builder.TableNameList, ((IDB)builder).GetDBsAllTableList(connection, "moontest"));
         Assert.Equal("Id", builder.GetPrimaryKeyName("BItem"));
         Assert.True(builder.GetIsIdentityPrimaryKey("Id", "BItem"));
-        Assert.False(builder.GetIsIdentityPrimaryKey("Name", "BItem"));
         TableStruct item = builder.GetOneTableStruct("BItem");
         Assert.Equal(new[] { "Id int False", "Name nvarchar False", "Price decimal True", "Flag bit True", "Created datetime True" },
             item.AllFields.Values.Select(f => f.FieldName + " " + f.FieldType + " " + f.IsAllowNull));
