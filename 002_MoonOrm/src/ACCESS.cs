@@ -16,7 +16,7 @@ namespace Moon.Orm
             : base()
         {
             ConnectionString = connectionString;
-            DBType = DatabasesType.MSSQL;
+            DBType = DatabasesType.ACCESS;
         }
 
         /// <summary>
@@ -62,12 +62,18 @@ namespace Moon.Orm
             DbDataReader sdr = GetDbDataReader(sqls);
             List<T> listt = new List<T>();
 
-            while (sdr.Read())
+            try
             {
-                T model = MoonFastInvoker<T>.GetTFrom(sdr);
-                listt.Add(model);
+                while (sdr.Read())
+                {
+                    T model = MoonFastInvoker<T>.GetTFrom(sdr);
+                    listt.Add(model);
+                }
             }
-            sdr.Close();
+            finally
+            {
+                sdr.Close();
+            }
 
             return listt;
         }
@@ -113,7 +119,7 @@ namespace Moon.Orm
             long sumCount = Convert.ToInt64(GetFirstData(sqls1));
             long _startIndex = sumCount - startIndex + 1;
             long _endIndex = sumCount - endIndex + 1;
-            string sqls = "select top " + (endIndex - startIndex + 1) + " * from (select top " + _startIndex + " * from (" + sqlsForTempTable + ") temp_) order by " + primaryKey.FieldName + " desc";
+            string sqls = "select top " + (endIndex - startIndex + 1) + " * from (select top " + _startIndex + " * from (" + sqlsForTempTable + ") temp_ order by " + primaryKey.FieldName + " asc) order by " + primaryKey.FieldName + " desc";
             DBFactory.CurrentSql = sqls;
             DbDataReader sdr = GetDbDataReader(sqls);
             List<T> listt = new List<T>();
@@ -171,9 +177,14 @@ namespace Moon.Orm
         {
             DbCommand cmd = GetDbCommand(cmdString);
             cmd.Connection.Open();
-            var result = cmd.ExecuteScalar();
-            cmd.Connection.Close();
-            return result;
+            try
+            {
+                return cmd.ExecuteScalar();
+            }
+            finally
+            {
+                cmd.Connection.Close();
+            }
         }
 
         /// <summary>
@@ -270,11 +281,6 @@ namespace Moon.Orm
                 throw new System.ArgumentException("parameters");
             }
 
-            if (type == 1)
-            {
-                sql += " ;SET   @retatuskey= @@identity;";
-            }
-
             var cmd = (OleDbCommand)GetDbCommand(sql);
             int no = 1;
             foreach (var para in parameters)
@@ -289,15 +295,21 @@ namespace Moon.Orm
 
             if (startTransaction == false)
             {
-                cmd.ExecuteNonQuery();
-                if (type == 1)
+                try
                 {
-                    cmd.CommandText = "SELECT retatuskey";
+                    cmd.ExecuteNonQuery();
+                    if (type == 1)
+                    {
+                        cmd.Parameters.Clear();
+                        cmd.CommandText = "SELECT @@IDENTITY";
 
-                    result = cmd.ExecuteScalar();
+                        result = cmd.ExecuteScalar();
+                    }
                 }
-
-                cmd.Connection.Close();
+                finally
+                {
+                    cmd.Connection.Close();
+                }
             }
             else
             {
@@ -306,12 +318,18 @@ namespace Moon.Orm
                 try
                 {
                     result = cmd.ExecuteScalar();
+                    if (type == 1)
+                    {
+                        cmd.Parameters.Clear();
+                        cmd.CommandText = "SELECT @@IDENTITY";
+                        result = cmd.ExecuteScalar();
+                    }
                     dbTran.Commit();
                 }
-                catch (InvalidOperationException)
+                catch (Exception ex)
                 {
                     dbTran.Rollback();
-                    throw new System.InvalidOperationException("发生了事务异常！");
+                    throw new System.InvalidOperationException("发生了事务异常！", ex);
                 }
                 finally
                 {
@@ -331,9 +349,14 @@ namespace Moon.Orm
         {
             DbCommand cmd = GetDbCommand(cmdString);
             cmd.Connection.Open();
-            var result = cmd.ExecuteNonQuery();
-            cmd.Connection.Close();
-            return result;
+            try
+            {
+                return cmd.ExecuteNonQuery();
+            }
+            finally
+            {
+                cmd.Connection.Close();
+            }
         }
 
         #endregion SQL 增删改
@@ -446,7 +469,7 @@ namespace Moon.Orm
             long sumCount = Convert.ToInt64(GetFirstData(sqls1));
             long _startIndex = sumCount - startIndex + 1;
             long _endIndex = sumCount - endIndex + 1;
-            string sqls = "select top " + (endIndex - startIndex + 1) + " * from (select top " + _startIndex + " * from (" + sqlsForTempTable + ") temp_) order by " + primaryKey.FieldName + " desc";
+            string sqls = "select top " + (endIndex - startIndex + 1) + " * from (select top " + _startIndex + " * from (" + sqlsForTempTable + ") temp_ order by " + primaryKey.FieldName + " asc) order by " + primaryKey.FieldName + " desc";
             DBFactory.CurrentSql = sqls;
             DbDataReader sdr = GetDbDataReader(sqls, conn);
             List<T> listt = new List<T>();
@@ -565,11 +588,6 @@ namespace Moon.Orm
                 throw new System.ArgumentException("parameters");
             }
 
-            if (type == 1)
-            {
-                sql += " ;SET   @retatuskey= @@identity;";
-            }
-
             var cmd = (OleDbCommand)GetDbCommand(sql, tran);
             int no = 1;
             foreach (var para in parameters)
@@ -587,7 +605,8 @@ namespace Moon.Orm
 
             if (type == 1)
             {
-                cmd.CommandText = "SELECT retatuskey";
+                cmd.Parameters.Clear();
+                cmd.CommandText = "SELECT @@IDENTITY";
 
                 result = cmd.ExecuteScalar();
             }
@@ -611,11 +630,6 @@ namespace Moon.Orm
                 throw new System.ArgumentException("parameters");
             }
 
-            if (type == 1)
-            {
-                sql += " ;SET   @retatuskey= @@identity;";
-            }
-
             var cmd = (OleDbCommand)GetDbCommand(sql, conn);
             int no = 1;
             foreach (var para in parameters)
@@ -633,7 +647,8 @@ namespace Moon.Orm
 
             if (type == 1)
             {
-                cmd.CommandText = "SELECT retatuskey";
+                cmd.Parameters.Clear();
+                cmd.CommandText = "SELECT @@IDENTITY";
 
                 result = cmd.ExecuteScalar();
             }

@@ -31,6 +31,7 @@ using System.Threading;
 				code.AppendLine("List<" + tType.FullName + "> list=new List<" + tType.FullName + ">();");
 				
 				code.AppendLine("DbDataReader reader=db.GetDbDataReader(sql);");
+				code.AppendLine("try {");
 				code.AppendLine("while (reader.Read()) {");
 				code.AppendLine(tType.FullName+" obj=new "+tType.FullName+"();");
 				// Runs the query once just to read column names and types; each column name must
@@ -42,14 +43,18 @@ using System.Threading;
 					// Null columns are skipped, leaving the member at its default value.
 					code.AppendLine("if(!reader.IsDBNull("+fieldIndex+")){");
 					// Column "Age" of type System.Int32 becomes "obj.Age=reader.GetInt32(0);", so
-					// ordinals follow the reader's column order.
-					code.AppendLine("obj."+entry.Key+"=reader.Get"+entry.Value+"("+fieldIndex+");");
+					// ordinals follow the reader's column order. A Byte[] column has no typed getter
+					// and is read through GetValue.
+					string getter=entry.Value=="Byte[]"?"(byte[])reader.GetValue(":"reader.Get"+entry.Value+"(";
+					code.AppendLine("obj."+entry.Key+"="+getter+fieldIndex+");");
 					code.AppendLine("}");
 					fieldIndex++;
 				}
 				code.AppendLine("list.Add(obj);");
 				code.AppendLine("}");
+				code.AppendLine("} finally {");
 				code.AppendLine("reader.Close();");
+				code.AppendLine("}");
 				code.AppendLine("return list;");
 				
 				code.AppendLine("}");
@@ -66,6 +71,7 @@ using System.Threading;
 				
 				Dictionary<string,string> FIELDS=new Dictionary<string,string>();
 				DbDataReader reader=db.GetDbDataReader(sql);
+				try{
 				int fieldCount=reader.FieldCount;
 				for(int i=0;i<fieldCount;i++){
 				    string fieldName=reader.GetName(i);
@@ -76,7 +82,9 @@ using System.Threading;
 				    // same name cannot be mapped.
 				    FIELDS.Add(fieldName,fieldType);
 				}
+				}finally{
 				reader.Close();
+				}
 				return FIELDS;
 			}
 			public static System.CodeDom.Compiler.CompilerResults Compile(string code,string[] strArray)
@@ -103,10 +111,9 @@ using System.Threading;
 				int EntityTypeHashCode=RuntimeHelpers.GetHashCode(tType);
 				bool isExist=false;
 				lock(_LOCK){
-					// The cache is keyed only by the entity type, so a later call with different
-					// SQL for the same type reuses the mapping built from the first query's
-					// columns.
-					isExist=DIC_DATA_DELEGATE.ContainsKey(EntityTypeHashCode);
+					// The cache is keyed by the entity type and the SQL, because the mapping follows
+					// the columns of the query it was built from.
+					isExist=DIC_DATA_DELEGATE.ContainsKey(EntityTypeHashCode+sql);
 				}
 				if(!isExist){
 					//新的实体集合编译下
@@ -121,11 +128,11 @@ using System.Threading;
 					StartCompile(p);
 					MyDelegate my;
 					lock(_LOCK){
-						my=DIC_DATA_DELEGATE[EntityTypeHashCode];
+						my=DIC_DATA_DELEGATE[EntityTypeHashCode+sql];
 					}
 					
 					
-					// Only the first call for a type records and logs the query.
+					// Only the first call for a type and SQL records and logs the query.
 					DBFactory.CurrentSql=sql;
 					Logger.WriteLog(sql);
 					return my(sql,db);
@@ -133,7 +140,7 @@ using System.Threading;
 				else{
 					MyDelegate my;
 					lock(_LOCK){
-						my=DIC_DATA_DELEGATE[EntityTypeHashCode];
+						my=DIC_DATA_DELEGATE[EntityTypeHashCode+sql];
 					}
 					return my(sql,db);
 				}
@@ -172,15 +179,15 @@ using System.Threading;
                 MyDelegate delMy=(MyDelegate)Delegate.CreateDelegate(typeof(MyDelegate), t, "GetList");
 
                 lock(_LOCK){
-                	if(!DIC_DATA_DELEGATE.ContainsKey(EntityTypeHashCode))
-                     DIC_DATA_DELEGATE.Add(EntityTypeHashCode, delMy);
+                	if(!DIC_DATA_DELEGATE.ContainsKey(EntityTypeHashCode+sql))
+                     DIC_DATA_DELEGATE.Add(EntityTypeHashCode+sql, delMy);
                 }
 			}
 			
 			/// <summary>
 			/// 缓存实体集合编译
 			/// </summary>
-			public static Dictionary<int,MyDelegate> DIC_DATA_DELEGATE=new Dictionary<int, MyDelegate>();
+			public static Dictionary<string,MyDelegate> DIC_DATA_DELEGATE=new Dictionary<string, MyDelegate>();
 			public static object _LOCK=new object();
 			public delegate object MyDelegate(string sql,DB db);
 			

@@ -511,6 +511,10 @@ namespace Moon.Orm
 				value = DBFactory.DefaultDB.ToSimplieSafe(value.ToString());
 				result.WhereContent = "(" + obj.WhereContent + d.ar(676938053) + value + "'";
 			}
+			else if (value == null)
+			{
+				result.WhereContent = "(" + obj.WhereContent + " is not null)";
+			}
 			else if (DBFactory.DefaultDB.DBType == DatabasesType.ACCESS)
 			{
 				result.WhereContent = "(" + obj.WhereContent + d.ar(676938111) + DBFactory.DefaultDB.ToSimplieSafe(Convert.ToString(value)) + d.ar(676953821);

@@ -46,12 +46,18 @@ namespace Moon.Orm
 			DBFactory.CurrentSql = memberName;
 			DbDataReader dbDataReader = this.GetDbDataReader(memberName);
 			List<T> list = new List<T>();
-			while (dbDataReader.Read())
+			try
 			{
-				T item = MoonFastInvoker<T>.GetTFrom(dbDataReader);
-				list.Add(item);
+				while (dbDataReader.Read())
+				{
+					T item = MoonFastInvoker<T>.GetTFrom(dbDataReader);
+					list.Add(item);
+				}
 			}
-			dbDataReader.Close();
+			finally
+			{
+				dbDataReader.Close();
+			}
 			return list;
 		}
 		public override List<T> GetPagedListDesc<T>(int startIndex, int endIndex, Field primaryKey, string sqlsForTempTable)
@@ -113,9 +119,14 @@ namespace Moon.Orm
 			DBFactory.CurrentSql = cmdString;
 			DbCommand dbCommand = this.GetDbCommand(cmdString);
 			dbCommand.Connection.Open();
-			object result = dbCommand.ExecuteScalar();
-			dbCommand.Connection.Close();
-			return result;
+			try
+			{
+				return dbCommand.ExecuteScalar();
+			}
+			finally
+			{
+				dbCommand.Connection.Close();
+			}
 		}
 		public override object ExecuteSqlByParameters(Dictionary<string, object> parameters, string sql, bool startTransaction, int type)
 		{
@@ -126,7 +137,7 @@ namespace Moon.Orm
 			}
 			if (type == 1)
 			{
-				sql += ";select @@Identity";
+				sql += ";select scope_identity()";
 			}
 			SqlCommand sqlCommand = (SqlCommand)this.GetDbCommand(sql);
 			int num = 1;
@@ -153,10 +164,10 @@ namespace Moon.Orm
 					obj = sqlCommand.ExecuteScalar();
 					sqlTransaction.Commit();
 				}
-				catch (InvalidOperationException)
+				catch (Exception ex)
 				{
 					sqlTransaction.Rollback();
-					throw new InvalidOperationException("最新插入执行后的插入事务提交出错");
+					throw new InvalidOperationException("最新插入执行后的插入事务提交出错", ex);
 				}
 				finally
 				{
@@ -209,8 +220,14 @@ namespace Moon.Orm
 			SqlDataAdapter sqlDataAdapter = new SqlDataAdapter(sqlCommand);
 			sqlDataAdapter.SelectCommand = sqlCommand;
 			DataSet dataSet = new DataSet();
-			sqlDataAdapter.Fill(dataSet);
-			sqlCommand.Connection.Close();
+			try
+			{
+				sqlDataAdapter.Fill(dataSet);
+			}
+			finally
+			{
+				sqlCommand.Connection.Close();
+			}
 			return dataSet;
 		}
 		public override int ExecuteProc(string procName, Queue<DbParameter> parameters)
@@ -380,7 +397,7 @@ namespace Moon.Orm
 			}
 			if (type == 1)
 			{
-				sql += ";select @@Identity";
+				sql += ";select scope_identity()";
 			}
 			SqlCommand sqlCommand = (SqlCommand)this.GetDbCommand(sql, conn);
 			int num = 1;
@@ -405,7 +422,7 @@ namespace Moon.Orm
 			}
 			if (type == 1)
 			{
-				sql += ";select @@Identity";
+				sql += ";select scope_identity()";
 			}
 			SqlCommand sqlCommand = (SqlCommand)this.GetDbCommand(sql, tran);
 			int num = 1;
@@ -655,6 +672,7 @@ namespace Moon.Orm
 			SqlDataAdapter sqlDataAdapter = new SqlDataAdapter(sqlCommand);
 			DataSet dataSet = new DataSet();
 			sqlDataAdapter.Fill(dataSet);
+			sqlCommand.Connection.Close();
 			return dataSet;
 		}
 

@@ -179,9 +179,14 @@ namespace Moon.Orm
 
             DbCommand cmd = this.GetDbCommand(cmdString);
             cmd.Connection.Open();
-            object val = cmd.ExecuteScalar();
-            cmd.Connection.Close();
-            return val;
+            try
+            {
+                return cmd.ExecuteScalar();
+            }
+            finally
+            {
+                cmd.Connection.Close();
+            }
         }
 
         /// <summary>
@@ -351,14 +356,20 @@ namespace Moon.Orm
             }
             if (!startTransaction)
             {
-                result = dbc.ExecuteScalar();
-
-                if (type == 1)
+                try
                 {
-                    dbc.CommandText = @" SELECT LAST_INSERT_ID();";
                     result = dbc.ExecuteScalar();
+
+                    if (type == 1)
+                    {
+                        dbc.CommandText = @" SELECT LAST_INSERT_ID();";
+                        result = dbc.ExecuteScalar();
+                    }
                 }
-                dbc.Connection.Close();
+                finally
+                {
+                    dbc.Connection.Close();
+                }
             }
             else
             {
@@ -374,10 +385,10 @@ namespace Moon.Orm
                     }
                     tran.Commit();
                 }
-                catch (InvalidOperationException)
+                catch (Exception ex)
                 {
                     tran.Rollback();
-                    throw new InvalidOperationException("事务回滚,由于Catch发现异常,异常信息：");
+                    throw new InvalidOperationException("事务回滚,由于Catch发现异常,异常信息：" + ex.Message, ex);
                 }
                 finally
                 {
@@ -1135,6 +1146,7 @@ namespace Moon.Orm
             }
 
             ret = command.ExecuteNonQuery();
+            command.Connection.Close();
 
             return ret;
         }

@@ -199,10 +199,14 @@ namespace Moon.Orm
             DBFactory.CurrentSql = cmdString;
             DbCommand myCmd = this.GetDbCommand(cmdString);
             myCmd.Connection.Open();
-            object result = myCmd.ExecuteScalar();
-            myCmd.Connection.Close();
-
-            return result;
+            try
+            {
+                return myCmd.ExecuteScalar();
+            }
+            finally
+            {
+                myCmd.Connection.Close();
+            }
         }
         /// <summary>
         /// 将字符串filter转化为安全的字段字符串
@@ -233,8 +237,15 @@ namespace Moon.Orm
         {
             DbCommand myCmd = this.GetDbCommand(cmdString);
             myCmd.Connection.Open();
-            DbDataReader dr = myCmd.ExecuteReader(CommandBehavior.CloseConnection);
-            return dr;
+            try
+            {
+                return myCmd.ExecuteReader(CommandBehavior.CloseConnection);
+            }
+            catch
+            {
+                myCmd.Connection.Close();
+                throw;
+            }
         }
         /// <summary>
         /// 获取关联的数据库连接对象
@@ -295,8 +306,14 @@ namespace Moon.Orm
             NpgsqlDataAdapter da = new NpgsqlDataAdapter(myCmd);
             da.SelectCommand = myCmd;
             DataSet ds = new DataSet();
-            da.Fill(ds);
-            myCmd.Connection.Close();
+            try
+            {
+                da.Fill(ds);
+            }
+            finally
+            {
+                myCmd.Connection.Close();
+            }
 
             return ds;
         }
@@ -347,10 +364,10 @@ namespace Moon.Orm
                     result = cmd.ExecuteScalar();
                     dbTransaction.Commit();
                 }
-                catch (System.InvalidOperationException)
+                catch (System.Exception ex)
                 {
                     dbTransaction.Rollback();//注意细节：执行update insert 操作由于PK不同引出异常时而事务回滚
-                    throw new System.InvalidOperationException("事务因故被回滚，操作失败！");
+                    throw new System.InvalidOperationException("事务因故被回滚，操作失败！", ex);
                 }
                 finally
                 {
@@ -375,7 +392,7 @@ namespace Moon.Orm
             {
                 foreach (DbParameter param in parameters)
                 {
-                    cmd.Parameters.AddWithValue(param.ParameterName, param.Value);
+                    cmd.Parameters.Add(param);
                 }
 
             }
@@ -399,10 +416,14 @@ namespace Moon.Orm
         {
             NpgsqlCommand myCmd = (NpgsqlCommand)this.GetDbCommand(cmdString);
             myCmd.Connection.Open();
-            int result = myCmd.ExecuteNonQuery();
-            myCmd.Connection.Close();
-
-            return result;
+            try
+            {
+                return myCmd.ExecuteNonQuery();
+            }
+            finally
+            {
+                myCmd.Connection.Close();
+            }
         }
 
         #endregion 
@@ -784,7 +805,7 @@ namespace Moon.Orm
             {
                 foreach (DbParameter param in parameters)
                 {
-                    cmd.Parameters.AddWithValue(param.ParameterName, param.Value);
+                    cmd.Parameters.Add(param);
                 }
 
             }
@@ -816,7 +837,7 @@ namespace Moon.Orm
             {
                 foreach (DbParameter param in parameters)
                 {
-                    cmd.Parameters.AddWithValue(param.ParameterName, param.Value);
+                    cmd.Parameters.Add(param);
                 }
 
             }
@@ -1096,7 +1117,7 @@ namespace Moon.Orm
             {
                 foreach (DbParameter param in parameters)
                 {
-                    cmd.Parameters.AddWithValue(param.ParameterName, param.Value);
+                    cmd.Parameters.Add(param);
                 }
             }
             if (cmd.Connection.State == ConnectionState.Closed)
@@ -1132,6 +1153,7 @@ namespace Moon.Orm
             NpgsqlDataAdapter sda = new NpgsqlDataAdapter(cmd);
             DataSet ds = new DataSet();
             sda.Fill(ds);
+            cmd.Connection.Close();
 
             return ds;
         }

@@ -218,9 +218,14 @@ namespace Moon.Orm
 			DBFactory.CurrentSql = cmdString;
 			DbCommand cmd = GetDbCommand(cmdString);
 			cmd.Connection.Open();
-			object obj = cmd.ExecuteScalar();
-			cmd.Connection.Close();
-			return obj;
+			try
+			{
+				return cmd.ExecuteScalar();
+			}
+			finally
+			{
+				cmd.Connection.Close();
+			}
 		}
 		/// <summary>
 		/// 得到DbDataReader通过string类型的sql语句
@@ -378,10 +383,10 @@ namespace Moon.Orm
 					//提交事务修改
 					tran.Commit();
 				}
-				catch (InvalidOperationException)
+				catch (Exception ex)
 				{
 					tran.Rollback();//撤销操作，异常.
-					throw new InvalidOperationException("The insert error");
+					throw new InvalidOperationException("The insert error", ex);
 				}
 				finally
 				{

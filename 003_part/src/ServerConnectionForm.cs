@@ -86,7 +86,12 @@ public sealed class ServerConnectionForm : Form
                 }
 
             }
-            // Index 0 is selected right away. This throws if the search returned no servers.
+            // Index 0 is selected right away. When the search returned no servers, the search
+            // button stays enabled for another try.
+            if (this.cmbServerUser.Items.Count == 0)
+            {
+                return;
+            }
             this.cmbServerUser.SelectedIndex = 0;
             this.IsContinue = true;
             this.btnFindServer.Enabled = false;
@@ -135,8 +140,12 @@ public sealed class ServerConnectionForm : Form
     /// </summary>
     private void btnTest_Click(object sender, EventArgs e)
     {
-        // The string joins the selected server and database between fixed parts. SelectedItem is
-        // null until each combo has a selection, and then ToString throws.
+        // The string joins the selected server and database between fixed parts, so nothing is
+        // tried until each combo has a selection.
+        if (this.cmbServerUser.SelectedItem == null || this.cmbServicer.SelectedItem == null)
+        {
+            return;
+        }
         string connstr = r.ij(932636317) + this.cmbServerUser.SelectedItem.ToString() + r.ij(932636298) + this.cmbServicer.SelectedItem.ToString() + r.ij(932636377);
 
         //尝试使用这个连接
@@ -159,6 +168,10 @@ public sealed class ServerConnectionForm : Form
     /// </summary>
     private void btnLoginConnect_Click(object sender, EventArgs e)
     {
+        if (this.cmbServerUser.SelectedItem == null || this.cmbServicer.SelectedItem == null)
+        {
+            return;
+        }
         string connstr = r.ij(932636317) + this.cmbServerUser.SelectedItem.ToString() + r.ij(932636298) + this.cmbServicer.SelectedItem.ToString() + r.ij(932636377);
 
         //尝试使用这个连接
@@ -168,6 +181,7 @@ public sealed class ServerConnectionForm : Form
             // The store is written only after Open succeeds, so an unreachable server is never
             // saved. The dialog then returns OK.
             ServerConnn.Open();
+            ServerConnn.Close();
             this.connectionStore.hc(connstr, this.cmbServicer.SelectedItem.ToString());
             this.DialogResult = DialogResult.OK;
             this.Close();

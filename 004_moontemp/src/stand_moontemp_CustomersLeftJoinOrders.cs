@@ -62,41 +62,46 @@ namespace moontemp
             // SumMoney, Comment, Finished in exactly that order and with matching types, or the
             // typed getters throw.
             System.Data.Common.DbDataReader reader = db.GetDbDataReader(sql);
-            while (reader.Read())
+            try
             {
-                CustomersLeftJoinOrders entity = new CustomersLeftJoinOrders();
-                // A NULL column is skipped, so the property keeps its default: 0,
-                // DateTime.MinValue, null or false. A left join with no matching order therefore
-                // yields a record that looks like OrderID 0.
-                if (!reader.IsDBNull(0))
+                while (reader.Read())
                 {
-                    entity.OrderID = reader.GetInt32(0);
+                    CustomersLeftJoinOrders entity = new CustomersLeftJoinOrders();
+                    // A NULL column is skipped, so the property keeps its default: 0,
+                    // DateTime.MinValue, null or false. A left join with no matching order therefore
+                    // yields a record that looks like OrderID 0.
+                    if (!reader.IsDBNull(0))
+                    {
+                        entity.OrderID = reader.GetInt32(0);
+                    }
+                    if (!reader.IsDBNull(1))
+                    {
+                        entity.CustomerID = reader.GetInt32(1);
+                    }
+                    if (!reader.IsDBNull(2))
+                    {
+                        entity.OrderDate = reader.GetDateTime(2);
+                    }
+                    if (!reader.IsDBNull(3))
+                    {
+                        entity.SumMoney = reader.GetDecimal(3);
+                    }
+                    if (!reader.IsDBNull(4))
+                    {
+                        entity.Comment = reader.GetString(4);
+                    }
+                    if (!reader.IsDBNull(5))
+                    {
+                        entity.Finished = reader.GetBoolean(5);
+                    }
+                    // End Getting Field
+                    list.Add(entity);
                 }
-                if (!reader.IsDBNull(1))
-                {
-                    entity.CustomerID = reader.GetInt32(1);
-                }
-                if (!reader.IsDBNull(2))
-                {
-                    entity.OrderDate = reader.GetDateTime(2);
-                }
-                if (!reader.IsDBNull(3))
-                {
-                    entity.SumMoney = reader.GetDecimal(3);
-                }
-                if (!reader.IsDBNull(4))
-                {
-                    entity.Comment = reader.GetString(4);
-                }
-                if (!reader.IsDBNull(5))
-                {
-                    entity.Finished = reader.GetBoolean(5);
-                }
-                // End Getting Field
-                list.Add(entity);
             }
-            // Close is not reached if a getter throws, so the reader stays open on failure.
-            reader.Close();
+            finally
+            {
+                reader.Close();
+            }
             return list;
         }
     }

@@ -15,20 +15,22 @@ namespace moontemp {
 
             List<Order> objs = new List<Order>();
             DbDataReader reader = db.GetDbDataReader(sql);
-            while (reader.Read()) {
-                Order entity = new Order();
-                // Columns are read by position: the query must return the date first and the flag
-                // second.
-                if(!reader.IsDBNull(0)) {
-                    entity.OrderDate = reader.GetDateTime(0); 
+            try {
+                while (reader.Read()) {
+                    Order entity = new Order();
+                    // Columns are read by position: the query must return the date first and the flag
+                    // second.
+                    if(!reader.IsDBNull(0)) {
+                        entity.OrderDate = reader.GetDateTime(0); 
+                    }
+                    if(!reader.IsDBNull(1)) {
+                        entity.Finished = reader.GetBoolean(1); 
+                    }
+                    objs.Add(entity);
                 }
-                if(!reader.IsDBNull(1)) {
-                    entity.Finished = reader.GetBoolean(1); 
-                }
-                objs.Add(entity);
+            } finally {
+                reader.Close();
             }
-            // Skipped if a read or conversion throws, leaving the reader open.
-            reader.Close();
             return objs;
         }
 

@@ -67,7 +67,7 @@ namespace Moon.Orm.EntityBuilder
             }
             if (typeName.Contains("LONG"))
             {
-                return System.Data.DbType.Boolean;
+                return System.Data.DbType.Int64;
             }
             if (typeName.Contains("IMAGE"))
             {
@@ -196,6 +196,10 @@ namespace Moon.Orm.EntityBuilder
             {
                 return System.Data.DbType.DateTime;
             }
+            if (typeName.Contains("char"))
+            {
+                return System.Data.DbType.String;
+            }
             else
             {
                 // Names not matched above throw, with the lower-cased name in the message.
@@ -208,7 +212,7 @@ namespace Moon.Orm.EntityBuilder
         /// unlisted name is accepted only if it contains "character", e.g. "character varying"
         /// becomes String. Any other unlisted name throws FormatException.
         /// </summary>
-        public static System.Data.DbType GetPostgreSqlDbTypeByTypeName(string typeName) { switch (typeName) { case "bigint": return System.Data.DbType.Int64; case "bigserial": return System.Data.DbType.Int64; case "decimal": return System.Data.DbType.Decimal; case "integer": return System.Data.DbType.Int32; case "float4": return System.Data.DbType.Single; case "float": return System.Data.DbType.Single; case "double": return System.Data.DbType.Boolean; case "boolean": return System.Data.DbType.Boolean; case "smallint": return System.Data.DbType.Int16; case "numeric": return System.Data.DbType.Decimal; case "timestamp": return System.Data.DbType.DateTime; case "timestamptz": return System.Data.DbType.DateTime; case "character": return System.Data.DbType.String; case "bytea": return System.Data.DbType.Object; case "money": return System.Data.DbType.Decimal; case "interval": return System.Data.DbType.String; case "text": return System.Data.DbType.String; case "uuid": return System.Data.DbType.String; default: if (typeName.Contains("character")) { return System.Data.DbType.String; } else { throw new FormatException("数据库中存在系统尚未能识别的类型: " + typeName); } } }
+        public static System.Data.DbType GetPostgreSqlDbTypeByTypeName(string typeName) { switch (typeName) { case "bigint": return System.Data.DbType.Int64; case "bigserial": return System.Data.DbType.Int64; case "decimal": return System.Data.DbType.Decimal; case "integer": return System.Data.DbType.Int32; case "float4": return System.Data.DbType.Single; case "float": return System.Data.DbType.Single; case "double": return System.Data.DbType.Double; case "boolean": return System.Data.DbType.Boolean; case "smallint": return System.Data.DbType.Int16; case "numeric": return System.Data.DbType.Decimal; case "timestamp": return System.Data.DbType.DateTime; case "timestamptz": return System.Data.DbType.DateTime; case "character": return System.Data.DbType.String; case "bytea": return System.Data.DbType.Object; case "money": return System.Data.DbType.Decimal; case "interval": return System.Data.DbType.String; case "text": return System.Data.DbType.String; case "uuid": return System.Data.DbType.String; default: if (typeName.Contains("character")) { return System.Data.DbType.String; } else { throw new FormatException("数据库中存在系统尚未能识别的类型: " + typeName); } } }
     }
 
 }

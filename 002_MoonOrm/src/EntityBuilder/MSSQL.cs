@@ -100,8 +100,8 @@ WHERE TABLE_NAME = '" + EscapeSqlLiteral(tableName) + "' AND COLUMNPROPERTY(OBJE
             System.Data.DataRow[] drs = dt.Select("KEY_SEQ=1");
             string PkeyName = drs[0]["COLUMN_NAME"].ToString();
 
-            // The table counts as composite only when the KEY_SEQ=1 column name contains a comma.
-            if (PkeyName.Contains(","))
+            // sp_pkeys gives one row for each key column, so more than one row is a composite key.
+            if (dt.Rows.Count > 1)
             {
                 return true;
             }
@@ -159,22 +159,28 @@ WHERE TABLE_NAME = '" + EscapeSqlLiteral(tableName) + "' AND COLUMNPROPERTY(OBJE
             string sql = @"select a.name,b.name as type,a.is_nullable from sys.columns a left join sys.types b on a.system_type_id=b.system_type_id where object_id=(select object_id from sys.tables where name='" + EscapeSqlLiteral(tableName) + @"') and b.name!='sysname' order by a.column_id asc";
 
             System.Data.Common.DbDataReader rdr = DbEngine.GetDbDataReader(sql);
-            while (rdr.Read())
+            try
             {
-                string fieldName = rdr.GetString(0);
-                string fieldType = rdr.GetString(1);
-                bool isAllowNull = rdr.GetBoolean(2);
+                while (rdr.Read())
+                {
+                    string fieldName = rdr.GetString(0);
+                    string fieldType = rdr.GetString(1);
+                    bool isAllowNull = rdr.GetBoolean(2);
 
-                ModelField msf = new ModelField();
-                msf.FieldName = fieldName;
-                msf.FieldType = fieldType;
-                msf.IsAllowNull = isAllowNull;
+                    ModelField msf = new ModelField();
+                    msf.FieldName = fieldName;
+                    msf.FieldType = fieldType;
+                    msf.IsAllowNull = isAllowNull;
 
-                // Dictionary.Add throws ArgumentException on a duplicate column name.
-                ts.AllFields.Add(fieldName, msf);
+                    // Dictionary.Add throws ArgumentException on a duplicate column name.
+                    ts.AllFields.Add(fieldName, msf);
 
+                }
             }
-            rdr.Close();
+            finally
+            {
+                rdr.Close();
+            }
 
 
             return ts;
@@ -229,7 +235,7 @@ public " + GetPrimaryKeyName(tableName) + @"
     set; 
     get; 
     public string FieldName = " + GetPrimaryKeyName(tableName) + @";
-    public bool IsPrimaryKey = True;
+    public bool IsPrimaryKey = true;
     public string TableName = " + tableName + @"; 
 }"); 
             }
@@ -247,7 +253,7 @@ public " + GetPrimaryKeyName(tableName) + @"
             TableStruct ts = GetOneTableStruct(tableName);
             Dictionary<string, ModelField> fieldList = ts.AllFields;
 
-            oneEntityModel.Append("public class " + tableName + "Entity {");
+            oneEntityModel.Append("public class " + tableName + " {");
             oneEntityModel.Append("public " + tableName + "() { ");
             oneEntityModel.Append("public static " + tableName + " SetIndex( int index ) ");
             // The array length equals the number of columns read by GetOneTableStruct.
@@ -258,6 +264,7 @@ public " + GetPrimaryKeyName(tableName) + @"
             oneEntityModel.Append("public static bool IdentityPrimaryKey = " + ts.IsIdentityPrimaryKey.ToString().ToLower() + ";");
             oneEntityModel.Append("}");
 
+            int fieldIndex = 0;
             foreach (KeyValuePair<string, ModelField> kv in fieldList)
             {
                 bool isPrimaryKey = kv.Key == ts.PrimaryKey.FieldName;
@@ -269,7 +276,7 @@ public " + GetPrimaryKeyName(tableName) + @"
                 string typeName=(FieldDbTypeHelper.GetSqlServerDbTypeByTypeName(kv.Value.FieldType)).ToString();
 
                 oneEntityModel.Append("		public " + typeName + ToNullAbleString(kv.Value.IsAllowNull, typeName) + " " + kv.Key + " { ");
-                oneEntityModel.AppendLine("totalFields[" + isPrimaryKeyStrLower + "] = " + kv.Key + " = new Field(index++);");
+                oneEntityModel.AppendLine("totalFields[" + fieldIndex++ + "] = " + kv.Key + " = new Field(index++);");
                 oneEntityModel.Append("public " + typeName + ToNullAbleString(kv.Value.IsAllowNull, typeName) + " " + kv.Key + " { ");
                 oneEntityModel.Append("			set { " + kv.Key + ".V = value; }");
                 oneEntityModel.Append("			get { return (" + kv.Key + ".V); }");

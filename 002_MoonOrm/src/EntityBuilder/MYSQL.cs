@@ -76,11 +76,11 @@ namespace Moon.Orm.EntityBuilder
 
         public override bool GetIsIdentityPrimaryKey(string fName, string tableName)
         {
-            string sql = @"Select * From INFORMATION_SCHEMA.COLUMNS where table_name = '" + EscapeSql(tableName) +"' and COLUMN_NAME = '" + EscapeSql(fName) +"';";
+            string sql = @"Select * From INFORMATION_SCHEMA.COLUMNS where table_schema = '" + EscapeSql(GetDBName()) + "' and table_name = '" + EscapeSql(tableName) +"' and COLUMN_NAME = '" + EscapeSql(fName) +"';";
             System.Data.DataTable tmpDataTable = DbEngine.GetDataTable(sql);
-            // Expects at least one matching column row, because Rows[0] throws otherwise. A DBNull
-            // EXTRA reads as an empty string and so counts as not auto-increment.
-            object extra = tmpDataTable.Rows[0]["EXTRA"];
+            // A key name that matches no column (a composite key's joined name, or no key at all)
+            // and a DBNull EXTRA, which reads as an empty string, count as not auto-increment.
+            object extra = tmpDataTable.Rows.Count == 0 ? null : tmpDataTable.Rows[0]["EXTRA"];
             bool isIden = extra != null && (extra.ToString().ToLower() == "auto_increment");
             if (isIden)
             {
@@ -100,9 +100,11 @@ namespace Moon.Orm.EntityBuilder
         public string GetPrimaryKeyType(string tableName)
         {
             string fName = GetPrimaryKeyName(tableName);
-            string sql = @"Select * From INFORMATION_SCHEMA.COLUMNS where table_name = '" + EscapeSql(tableName) +"' and COLUMN_NAME = '" + EscapeSql(fName) + "';";
+            string sql = @"Select * From INFORMATION_SCHEMA.COLUMNS where table_schema = '" + EscapeSql(GetDBName()) + "' and table_name = '" + EscapeSql(tableName) +"' and COLUMN_NAME = '" + EscapeSql(fName) + "';";
             System.Data.DataTable tmpDataTable = DbEngine.GetDataTable(sql);
-            string tmpFieldType = tmpDataTable.Rows[0]["data_type"].ToString().ToLower();
+            // A key name that matches no column (a composite key's joined name, or no key at all)
+            // gives an empty type.
+            string tmpFieldType = tmpDataTable.Rows.Count == 0 ? string.Empty : tmpDataTable.Rows[0]["data_type"].ToString().ToLower();
             // bigint must be tested before int, because "bigint" also contains "int". tinyint,
             // smallint and mediumint all fall to the int branch.
             if (tmpFieldType.Contains("bigint"))
@@ -258,18 +260,24 @@ namespace Moon.Orm.EntityBuilder
             string DbName = GetDBName();
             string sql = "Select table_name From information_schema.TABLES where table_schema = '" + EscapeSql(DbName)+"' and TABLE_TYPE = 'BASE TABLE';";
             DbDataReader reader = DbEngine.GetDbDataReader(sql);
-            while (reader.Read())
+            try
             {
-                string TableName = reader.GetString(0);
-                // Each table is written as an entity class followed by its set class, all inside
-                // the one namespace opened above and closed by the final brace.
-                string ModelCode = GenerateOneEntity(TableName);
-                mySb.Append(ModelCode + GlobalStr.space);
-                string SetCode = GenerateOneEntitySet(TableName);
-                mySb.Append(SetCode + GlobalStr.space);
+                while (reader.Read())
+                {
+                    string TableName = reader.GetString(0);
+                    // Each table is written as an entity class followed by its set class, all inside
+                    // the one namespace opened above and closed by the final brace.
+                    string ModelCode = GenerateOneEntity(TableName);
+                    mySb.Append(ModelCode + GlobalStr.space);
+                    string SetCode = GenerateOneEntitySet(TableName);
+                    mySb.Append(SetCode + GlobalStr.space);
 
+                }
             }
-            reader.Close();
+            finally
+            {
+                reader.Close();
+            }
             mySb.Append('}');
 
             return mySb.ToString();
@@ -318,6 +326,7 @@ namespace Moon.Orm.EntityBuilder
                 tableNameList.Add(TableName);
             }
             reader.Close();
+            dbCon.Close();
             return tableNameList;
         }
 

@@ -58,6 +58,7 @@ namespace Moon.Orm.EntityBuilder
                 string tmpTableName = tmpDataReader.GetString(0);
                 tableNameList.Add(tmpTableName);
             }
+            tmpDataReader.Close();
             return tableNameList;
         }
         public override string GetPrimaryKeyName(string tableName)
@@ -65,7 +66,7 @@ namespace Moon.Orm.EntityBuilder
             // string_agg joins the columns of the primary key constraint (contype 'p') with
             // commas. The commas are then replaced, so "order_id,line_no" becomes
             // "order_id_line_no".
-            string sql = "Select string_agg(ab.attname, ',') From pg_class a,pg_attribute ab,pg_constraint c Where a.oid=ab.attrelid And ab.attnum = Any(c.conkey) And a.oid=c.conrelid And c.contype='p' And a.relname ='" + EscapeSql(tableName) + "'";
+            string sql = "Select string_agg(ab.attname, ',') From pg_class a,pg_attribute ab,pg_constraint c Where a.oid=ab.attrelid And ab.attnum = Any(c.conkey) And a.oid=c.conrelid And c.contype='p' And a.relnamespace = 'public'::regnamespace And a.relname ='" + EscapeSql(tableName) + "'";
             string pKeyName = DbEngine.GetFirstData(sql).ToString();
             string pk = pKeyName.Replace(',', '_');
             return pk;
@@ -75,7 +76,7 @@ namespace Moon.Orm.EntityBuilder
         {
             // The table is matched as given or lower-cased because PostgreSQL folds unquoted
             // identifiers to lower case.
-            string sql = "Select column_default From information_schema.columns Where (table_name = '" + EscapeSql(tableName) + "' Or table_name = lower('" + EscapeSql(tableName) +
+            string sql = "Select column_default From information_schema.columns Where table_schema = 'public' And (table_name = '" + EscapeSql(tableName) + "' Or table_name = lower('" + EscapeSql(tableName) +
                 "')) And column_name = '" + EscapeSql(fName) + "'";
             object data = DbEngine.GetFirstData(sql);
             if (data != null)
@@ -105,8 +106,9 @@ namespace Moon.Orm.EntityBuilder
         public string GetPrimaryKeyType(string tableName)
         {
             string sql = "Select ab.Atttypid::regtype::text From pg_class a,pg_attribute ab,pg_constraint c " +
-                " Where a.oid=ab.attrelid And ab.attnum = Any(c.conkey) And a.oid=c.conrelid And c.contype='p' And a.relname ='" + EscapeSql(tableName) + "'";
-            string tmpFieldType = DbEngine.GetFirstData(sql).ToString();
+                " Where a.oid=ab.attrelid And ab.attnum = Any(c.conkey) And a.oid=c.conrelid And c.contype='p' And a.relnamespace = 'public'::regnamespace And a.relname ='" + EscapeSql(tableName) + "'";
+            // A table without a primary key gives no row, and so an empty type.
+            string tmpFieldType = Convert.ToString(DbEngine.GetFirstData(sql));
             // The checks run in order. "integer" and "uuid" come first. Then any name containing
             // "int", such as bigint or smallint, maps to int, and "character" covers both
             // character and character varying, which map to guid. Only the first row is read, so a
@@ -138,7 +140,7 @@ namespace Moon.Orm.EntityBuilder
         {
             // Columns come back in ordinal_position order, which fixes the order of the generated
             // properties.
-            string sql = "Select column_name, data_type, is_nullable From information_schema.columns Where (table_name = '" + EscapeSql(tableName) + "' Or table_name = lower('" + EscapeSql(tableName) + "')) Order By ordinal_position";
+            string sql = "Select column_name, data_type, is_nullable From information_schema.columns Where table_schema = 'public' And (table_name = '" + EscapeSql(tableName) + "' Or table_name = lower('" + EscapeSql(tableName) + "')) Order By ordinal_position";
             System.Data.DataTable table = DbEngine.GetDataTable(sql);
             return table;
         }
@@ -159,7 +161,7 @@ namespace Moon.Orm.EntityBuilder
             pk.FieldType = GetPrimaryKeyType(tableName);
             ModelTable.IsIdentityPrimaryKey = GetIsIdentityPrimaryKey(fName.ToString(), tableName);
             ModelTable.PrimaryKey = pk;
-            string sql = "Select column_name, data_type, is_nullable From information_schema.columns Where (table_name = '" + EscapeSql(tableName) + "' Or table_name = lower('" + EscapeSql(tableName) + "')) Order By ordinal_position";
+            string sql = "Select column_name, data_type, is_nullable From information_schema.columns Where table_schema = 'public' And (table_name = '" + EscapeSql(tableName) + "' Or table_name = lower('" + EscapeSql(tableName) + "')) Order By ordinal_position";
             DbDataReader reader = DbEngine.GetDbDataReader(sql);
             while (reader.Read())
             {
@@ -183,7 +185,7 @@ namespace Moon.Orm.EntityBuilder
         /// <returns></returns>
         public override bool TableIsCompositePK(string tableName)
         {
-            string sql = "Select string_agg(ab.attname, ',') From pg_class a,pg_attribute ab,pg_constraint c Where a.oid=ab.attrelid And ab.attnum = Any(c.conkey) And a.oid=c.conrelid And c.contype='p' And a.relname ='" + EscapeSql(tableName) + "'";
+            string sql = "Select string_agg(ab.attname, ',') From pg_class a,pg_attribute ab,pg_constraint c Where a.oid=ab.attrelid And ab.attnum = Any(c.conkey) And a.oid=c.conrelid And c.contype='p' And a.relnamespace = 'public'::regnamespace And a.relname ='" + EscapeSql(tableName) + "'";
             string PkString = DbEngine.GetFirstData(sql).ToString();
             // string_agg separates key columns with commas, so any comma means more than one key
             // column.
