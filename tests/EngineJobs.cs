@@ -180,12 +180,15 @@ public abstract class ProcedureEngineJobs : EngineJobs
     /// <summary>Creates add_item(name) and items_from(min_id) on PageItem.</summary>
     protected abstract string[] ProcedureDdl { get; }
 
+    /// <summary>The engine on a pool of one connection, which waits two seconds for it.</summary>
+    protected abstract DB OneConnectionPool { get; }
+
     protected virtual string ProcedureParameter(string name)
     {
         return name;
     }
 
-    private DbParameter P(string name, object value)
+    protected DbParameter P(string name, object value)
     {
         DbParameter parameter = Db.GetDbCommand("SELECT 1").CreateParameter();
         parameter.ParameterName = ProcedureParameter(name);
@@ -198,14 +201,19 @@ public abstract class ProcedureEngineJobs : EngineJobs
         return new Queue<DbParameter>(new[] { P("item_name", value) });
     }
 
-    [Fact]
-    public void StoredProceduresRunWithTheirParameters()
+    private void CreateProcedures()
     {
         CreateTables();
         foreach (string ddl in ProcedureDdl)
         {
             Db.ExecuteOneSql(ddl);
         }
+    }
+
+    [Fact]
+    public void StoredProceduresRunWithTheirParameters()
+    {
+        CreateProcedures();
         Db.ExecuteProc("add_item", Name("a"));
         using (DbConnection conn = Db.GetOpenDbConnection())
         {
@@ -218,5 +226,16 @@ public abstract class ProcedureEngineJobs : EngineJobs
         Assert.Equal(new[] { "a", "b", "c", "d" }, Db.GetDataTable("SELECT Name FROM PageItem ORDER BY Id").Rows.Cast<DataRow>().Select(r => (string)r[0]));
         Assert.Equal(new[] { 3, 4 }, Support.Ids(Db.ExecuteProToList<PageItem>(new List<DbParameter> { P("min_id", 3) }, "items_from")));
         Assert.Equal(3, Db.ExecuteProToDataSet(new List<DbParameter> { P("min_id", 2) }, "items_from").Tables[0].Rows.Count);
+    }
+
+    [Fact]
+    public void ProceduresGiveTheirConnectionBack()
+    {
+        CreateProcedures();
+        for (int i = 0; i < 2; i++)
+        {
+            OneConnectionPool.ExecuteProWithNonQuery(new List<DbParameter>(Name("a")), "add_item");
+            OneConnectionPool.ExecuteProToDataSet(new List<DbParameter> { P("min_id", 1) }, "items_from");
+        }
     }
 }

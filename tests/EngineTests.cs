@@ -1,7 +1,10 @@
 using System;
+using System.Collections.Generic;
+using System.Data;
 using System.Data.Common;
 using System.Data.SQLite;
 using System.IO;
+using System.Linq;
 using System.Text;
 using Moon.Orm;
 using Xunit;
@@ -84,8 +87,10 @@ public class SqliteEngineTests : EngineJobs, IDisposable
 public class PostgreSqlEngineTests : ProcedureEngineJobs
 {
     private readonly DB db = new PostgreSql(Support.ConnectionString("PostgreSql"));
+    private readonly DB pool = new PostgreSql(Support.ConnectionString("PostgreSql") + ";Maximum Pool Size=1;Timeout=2");
 
     protected override DB Db { get { return db; } }
+    protected override DB OneConnectionPool { get { return pool; } }
     protected override string IdentityKey { get { return "SERIAL PRIMARY KEY"; } }
     protected override string Parameter(int n) { return "@p" + n; }
     protected override string PagingSql { get { return "SELECT * FROM PageItem"; } }
@@ -102,13 +107,27 @@ public class PostgreSqlEngineTests : ProcedureEngineJobs
             };
         }
     }
+
+    [Fact]
+    public void ProceduresHandBackTheirOutputParameters()
+    {
+        CreateTables();
+        Db.ExecuteOneSql("CREATE OR REPLACE FUNCTION item_total(item_name VARCHAR, OUT total BIGINT) AS $$ INSERT INTO PageItem(Name) VALUES (item_name); SELECT COUNT(*) FROM PageItem $$ LANGUAGE sql");
+        DbParameter[] total = { P("total", null), P("total", null) };
+        total[0].Direction = total[1].Direction = ParameterDirection.Output;
+        Db.ExecuteProc("item_total", new Queue<DbParameter>(new[] { P("item_name", "a"), total[0] }));
+        Db.ExecuteProWithNonQuery(new List<DbParameter> { P("item_name", "b"), total[1] }, "item_total");
+        Assert.Equal(new object[] { 1L, 2L }, total.Select(t => t.Value));
+    }
 }
 
 public class MySqlEngineTests : ProcedureEngineJobs
 {
     private readonly DB db = new MYSQL(Support.ConnectionString("MySql"));
+    private readonly DB pool = new MYSQL(Support.ConnectionString("MySql") + ";Maximum Pool Size=1;Connection Timeout=2");
 
     protected override DB Db { get { return db; } }
+    protected override DB OneConnectionPool { get { return pool; } }
     protected override string IdentityKey { get { return "INT AUTO_INCREMENT PRIMARY KEY"; } }
     protected override string Parameter(int n) { return "@mysql" + n; }
     protected override string PagingSql { get { return "FROM PageItem"; } }
@@ -132,8 +151,10 @@ public class MySqlEngineTests : ProcedureEngineJobs
 public class MssqlEngineTests : ProcedureEngineJobs
 {
     private readonly DB db = new MSSQL(Support.ConnectionString("MSSQL"));
+    private readonly DB pool = new MSSQL(Support.ConnectionString("MSSQL") + ";Max Pool Size=1;Connect Timeout=2");
 
     protected override DB Db { get { return db; } }
+    protected override DB OneConnectionPool { get { return pool; } }
     protected override string IdentityKey { get { return "INT IDENTITY(1,1) PRIMARY KEY"; } }
     protected override string Parameter(int n) { return "@P" + n; }
     protected override string PagingSql { get { return "SELECT * FROM PageItem"; } }

@@ -210,6 +210,7 @@ public class EntityTests : IDisposable
         Assert.Equal(DbType.UInt32, FieldDbTypeHelper.GetMySqlDbTypeByTypeName("int(10) unsigned"));
         Assert.Equal(DbType.Boolean, FieldDbTypeHelper.GetMySqlDbTypeByTypeName("bit(1)"));
         Assert.Equal(DbType.DateTime, FieldDbTypeHelper.GetMySqlDbTypeByTypeName("datetime"));
+        Assert.Equal(DbType.String, FieldDbTypeHelper.GetMySqlDbTypeByTypeName("varchar(20)"));
         Assert.Throws<FormatException>(() => FieldDbTypeHelper.GetMySqlDbTypeByTypeName("geometry"));
     }
 
@@ -262,10 +263,12 @@ public class ServerBuilderTests
         Assert.Contains("public Decimal\tPrice{get;set;}", entity);
         Assert.Contains("public DateTime\tCreated{get;set;}", entity);
         Assert.Contains("getBy_Name", builder.GenerateOneEntitySet("BItem"));
-        Assert.Contains("BPair", ((IDB)builder).GetDBsAllTableList(connection, "moontest"));
-        // The builder reads a composite key's columns under their joined name, which no column has.
-        db.ExecuteOneSql("DROP TABLE BPair");
-        Assert.Contains("public class BItem:\tModelBase", builder.GetYourModel());
+        for (int i = 0; i < 2; i++)
+        {
+            // A pool of one connection: the list gives its connection back.
+            Assert.Contains("BPair", ((IDB)builder).GetDBsAllTableList(connection + ";Maximum Pool Size=1;Connection Timeout=2", "moontest"));
+        }
+        Assert.Contains("public class BPair:\tModelBase", builder.GetYourModel());
     }
 
     [Fact]
@@ -273,9 +276,11 @@ public class ServerBuilderTests
     {
         string connection = Support.ConnectionString("PostgreSql");
         DB db = new Moon.Orm.PostgreSql(connection);
-        Create(db, "DROP TABLE IF EXISTS BItem, BPair",
+        // A table of the same name in another schema, and a table without a key.
+        Create(db, "DROP TABLE IF EXISTS BItem, BPair, BLoose", "DROP SCHEMA IF EXISTS other CASCADE", "CREATE SCHEMA other",
+            "CREATE TABLE other.BItem(Id INT PRIMARY KEY, Extra TEXT)",
             "CREATE TABLE BItem(Id SERIAL PRIMARY KEY, Name TEXT NOT NULL, Price NUMERIC(10,2), Flag BOOLEAN)",
-            "CREATE TABLE BPair(A INT, B BIGINT, PRIMARY KEY(A, B))");
+            "CREATE TABLE BPair(A INT, B BIGINT, PRIMARY KEY(A, B))", "CREATE TABLE BLoose(Note TEXT)");
         Moon.Orm.EntityBuilder.PostgreSql builder = new Moon.Orm.EntityBuilder.PostgreSql("Model", "Set", db);
         Assert.Contains("bitem", builder.TableNameList);
         Assert.Equal("id", builder.GetPrimaryKeyName("bitem"));
@@ -292,7 +297,7 @@ public class ServerBuilderTests
         Assert.Contains("public Decimal\tprice{get;set;}", entity);
         Assert.Contains("public Boolean?\tflag{get;set;}", entity);
         Assert.Contains("getBy_a_b", builder.GenerateOneEntitySet("bpair"));
-        Assert.Contains("public class bitem:\tModelBase", builder.GetYourModel());
+        Assert.Contains("public class bloose:\tModelBase", builder.GetYourModel());
         Assert.Contains("bpair", ((IDB)builder).GetDBsAllTableList(connection, null));
     }
 
@@ -301,18 +306,22 @@ public class ServerBuilderTests
     {
         string connection = Support.ConnectionString("MSSQL");
         DB db = new Moon.Orm.MSSQL(connection);
-        Create(db, "DROP TABLE IF EXISTS BItem",
-            "CREATE TABLE BItem(Id INT IDENTITY(1,1) PRIMARY KEY, Name NVARCHAR(20) NOT NULL, Price DECIMAL(10,2), Flag BIT, Created DATETIME)");
+        Create(db, "DROP TABLE IF EXISTS BItem", "DROP TABLE IF EXISTS BPair",
+            "CREATE TABLE BItem(Id INT IDENTITY(1,1) PRIMARY KEY, Name NVARCHAR(20) NOT NULL, Price DECIMAL(10,2), Flag BIT, Created DATETIME)",
+            "CREATE TABLE BPair(A INT, B INT, PRIMARY KEY(A, B))");
         Moon.Orm.EntityBuilder.MSSQL builder = new Moon.Orm.EntityBuilder.MSSQL("Model", "Set", db);
         Assert.Contains("BItem", builder.TableNameList);
         Assert.Equal(builder.TableNameList, ((IDB)builder).GetDBsAllTableList(connection, "moontest"));
         Assert.Equal("Id", builder.GetPrimaryKeyName("BItem"));
         Assert.True(builder.GetIsIdentityPrimaryKey("Id", "BItem"));
+        Assert.True(builder.TableIsCompositePK("BPair"));
         TableStruct item = builder.GetOneTableStruct("BItem");
         Assert.Equal(new[] { "Id int False", "Name nvarchar False", "Price decimal True", "Flag bit True", "Created datetime True" },
             item.AllFields.Values.Select(f => f.FieldName + " " + f.FieldType + " " + f.IsAllowNull));
         Assert.Equal(5, builder.GetTablesDataTableStruct("BItem").Rows.Count);
         string entity = builder.GenerateOneEntity("BItem");
+        Assert.Contains("public class BItem {public BItem() { ", entity);
+        Assert.Contains("totalFields[4] = Created = new Field(index++);", entity);
         foreach (string member in new[] { "Int32 Id", "String Name", "Decimal Price", "Boolean? Flag", "DateTime Created" })
         {
             // Each column is written twice, both times as type and name.

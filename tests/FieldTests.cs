@@ -94,6 +94,13 @@ public class FieldTests : IDisposable
     }
 
     [Fact]
+    public void NotEqualNullSelectsTheRowsWithAValue()
+    {
+        db.ExecuteOneSql("INSERT INTO FieldItem VALUES (6, NULL, 6)");
+        Assert.Equal(new long[] { 1, 2, 3, 4, 5 }, Rows(name.NotEqual(null)));
+    }
+
+    [Fact]
     public void AllWhereSelectsEveryRow()
     {
         Assert.Equal(new long[] { 1, 2, 3, 4, 5 }, Rows(Field.ALL_WHERE));

@@ -99,4 +99,16 @@ public class FormsTests
             Assert.False(find.Enabled);
         }
     }
+
+    [Fact]
+    public void TheConnectionButtonsWaitForAServerAndADatabase()
+    {
+        using (ServerConnectionForm form = new ServerConnectionForm(new ConnectionStore()))
+        {
+            Open(form);
+            Field<Button>(form, "btnTest").PerformClick();
+            Field<Button>(form, "btnLoginConnect").PerformClick();
+            Assert.Equal(DialogResult.None, form.DialogResult);
+        }
+    }
 }
