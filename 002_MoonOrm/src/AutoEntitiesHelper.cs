@@ -193,34 +193,30 @@ namespace Moon.Orm
                     assemblyMap[className] = Assembly.LoadFrom(cachePath);
                     return assemblyMap[className];
                 }
-            }
 
-            // Compilation runs outside the lock, so two threads can both miss the cache and
-            // compile the same name. The later one overwrites the map entry, and both write the
-            // same output path.
-            string code = GenerateEntityCode(sql, db, className);
-            CompilerResults result = CompileToResults(code, null, className);
-            string errorInfo = null;
-            if (result.Errors.Count > 0)
-            {
-                for (int i = 0; i < result.Errors.Count; i++)
+                // Compilation runs inside the lock too, so one name is compiled and its DLL written
+                // once, however many threads ask for it.
+                string code = GenerateEntityCode(sql, db, className);
+                CompilerResults result = CompileToResults(code, null, className);
+                string errorInfo = null;
+                if (result.Errors.Count > 0)
                 {
-                    errorInfo = errorInfo + "\r\n" + result.Errors[i];
+                    for (int i = 0; i < result.Errors.Count; i++)
+                    {
+                        errorInfo = errorInfo + "\r\n" + result.Errors[i];
+                    }
+                    // All compiler errors are joined with CRLF into one DataException. Nothing is
+                    // cached on failure, so the next call tries again.
+                    throw new DataException(errorInfo);
                 }
-                // All compiler errors are joined with CRLF into one DataException. Nothing is
-                // cached on failure, so the next call tries again.
-                throw new DataException(errorInfo);
-            }
-            else
-            {
-                Assembly assembly = result.CompiledAssembly;
+                else
+                {
+                    Assembly assembly = result.CompiledAssembly;
 
-                // The lock guards only the map write. The assembly already loaded by the losing
-                // thread stays in memory, because assemblies cannot be unloaded here.
-                lock (assemblyLock)
                     assemblyMap[className] = assembly;
 
-                return assembly;
+                    return assembly;
+                }
             }
         }
 
