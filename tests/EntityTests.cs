@@ -315,6 +315,7 @@ public class ServerBuilderTests
         Assert.Equal("Id", builder.GetPrimaryKeyName("BItem"));
         Assert.True(builder.GetIsIdentityPrimaryKey("Id", "BItem"));
         Assert.True(builder.TableIsCompositePK("BPair"));
+        Assert.Equal("A_B", builder.GetPrimaryKeyName("BPair"));
         TableStruct item = builder.GetOneTableStruct("BItem");
         Assert.Equal(new[] { "Id int False", "Name nvarchar False", "Price decimal True", "Flag bit True", "Created datetime True" },
             item.AllFields.Values.Select(f => f.FieldName + " " + f.FieldType + " " + f.IsAllowNull));

@@ -81,10 +81,14 @@ WHERE TABLE_NAME = '" + EscapeSqlLiteral(tableName) + "' AND COLUMNPROPERTY(OBJE
         {
             string strSQL = "exec sp_pkeys '" + EscapeSqlLiteral(tableName) + "'";
             System.Data.DataTable dt = DbEngine.GetDataSet(strSQL).Tables[0];
-            // KEY_SEQ=1 picks the first key column. A table without a primary key gives an empty
-            // array, and drs[0] throws IndexOutOfRangeException.
-            System.Data.DataRow[] drs = dt.Select("KEY_SEQ=1");
+            // The key columns in KEY_SEQ order, joined by commas. A table without a primary key
+            // gives an empty array, and drs[0] throws IndexOutOfRangeException.
+            System.Data.DataRow[] drs = dt.Select("KEY_SEQ>=1", "KEY_SEQ");
             string PkeyName=drs[0]["COLUMN_NAME"].ToString();
+            for (int i = 1; i < drs.Length; i++)
+            {
+                PkeyName += "," + drs[i]["COLUMN_NAME"];
+            }
             // Turns commas into underscores and drops '[' so the name can serve as an identifier
             // in generated text, e.g. "[A,B" becomes "A_B".
             PkeyName = PkeyName.Replace(',', '_').Replace("[",string.Empty);
