@@ -94,8 +94,8 @@ public class FormsTests
             Open(form);
             Button find = Field<Button>(form, "btnFindServer");
             find.PerformClick();
-            Assert.Contains(Environment.MachineName, Field<ComboBox>(form, "cmbServerUser").Items.Cast<object>());
-            Assert.Contains("master", Field<ComboBox>(form, "cmbServicer").Items.Cast<object>());
+            Assert.Contains(Environment.MachineName, Field<ComboBox>(form, "cmbServer").Items.Cast<object>());
+            Assert.Contains("master", Field<ComboBox>(form, "cmbDatabase").Items.Cast<object>());
             Assert.False(find.Enabled);
         }
     }

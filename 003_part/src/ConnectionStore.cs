@@ -9,7 +9,7 @@ public sealed class ConnectionStore
     /// <summary>
     /// 保存连接字符串与数据库名
     /// </summary>
-    public void hc(string connectionString, string databaseName)
+    public void Save(string connectionString, string databaseName)
     {
         this.connectionString = connectionString;
         this.databaseName = databaseName;

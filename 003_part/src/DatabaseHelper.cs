@@ -25,7 +25,7 @@ public sealed class DatabaseHelper
     /// <summary>
     /// 本机的SQL Server是否应答
     /// </summary>
-    public static bool jl()
+    public static bool IsLocalServerOnline()
     {
         try
         {
@@ -44,10 +44,10 @@ public sealed class DatabaseHelper
     /// <summary>
     /// 本机SQL Server的数据库名称;服务器不应答时为空
     /// </summary>
-    public static List<string> ai()
+    public static List<string> GetDatabaseNames()
     {
         List<string> names = new List<string>();
-        if (!jl())
+        if (!IsLocalServerOnline())
         {
             return names;
         }

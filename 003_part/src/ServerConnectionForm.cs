@@ -21,7 +21,7 @@ public sealed class ServerConnectionForm : Form
     private ConnectionStore connectionStore;
 
     /// <summary>防止重复查找服务器</summary>
-    private bool IsContinue = false;
+    private bool serversFound = false;
 
     /// <summary>
     /// 必需的设计器变量。
@@ -30,7 +30,7 @@ public sealed class ServerConnectionForm : Form
 
     private System.Windows.Forms.Button btnFindDatabase;
     private System.Windows.Forms.Button btnFindServer;
-    private System.Windows.Forms.ComboBox cmbServerUser;
+    private System.Windows.Forms.ComboBox cmbServer;
     private SkinFramework.SkinningManager skinningManager1;
     private System.Windows.Forms.Button btnTest;
     private System.Windows.Forms.Button btnCancel;
@@ -45,7 +45,7 @@ public sealed class ServerConnectionForm : Form
     private System.Windows.Forms.Label lblAuth;
     private System.Windows.Forms.RadioButton radioSQLStan;
     private System.Windows.Forms.RadioButton radioSQLAuto;
-    private System.Windows.Forms.ComboBox cmbServicer;
+    private System.Windows.Forms.ComboBox cmbDatabase;
     private System.Windows.Forms.GroupBox grpServer;
     #endregion
 
@@ -67,51 +67,50 @@ public sealed class ServerConnectionForm : Form
     /// </summary>
     private void btnFindServer_Click(object sender, EventArgs e)
     {
-        // IsContinue is set after the first search, so further clicks do nothing and the server
+        // serversFound is set after the first search, so further clicks do nothing and the server
         // list gets no duplicate entries.
-        if (!this.IsContinue)
+        if (!this.serversFound)
         {
             ServerFinder finder = new ServerFinder();
-            string[] SVNames = finder.hw();
-            bool flag = DatabaseHelper.jl();
-            foreach (string SV in SVNames)
+            string[] serverNames = finder.FindServers();
+            bool localServerOnline = DatabaseHelper.IsLocalServerOnline();
+            foreach (string serverName in serverNames)
             {
-                if (SV == r.ij(932634935) && flag)
+                if (serverName == r.ij(932634935) && localServerOnline)
                 {
-                    this.cmbServerUser.Items.Add(r.ij(932634937));
+                    this.cmbServer.Items.Add(r.ij(932634937));
                 }
                 else
                 {
-                    this.cmbServerUser.Items.Add(SV);
+                    this.cmbServer.Items.Add(serverName);
                 }
 
             }
             // Index 0 is selected right away. When the search returned no servers, the search
             // button stays enabled for another try.
-            if (this.cmbServerUser.Items.Count == 0)
+            if (this.cmbServer.Items.Count == 0)
             {
                 return;
             }
-            this.cmbServerUser.SelectedIndex = 0;
-            this.IsContinue = true;
+            this.cmbServer.SelectedIndex = 0;
+            this.serversFound = true;
             this.btnFindServer.Enabled = false;
 
             // Standard authentication is chosen and the database list filled only when the
             // selected server text contains this marker.
-            if (this.cmbServerUser.SelectedItem.ToString().Contains(r.ij(932634974)))
+            if (this.cmbServer.SelectedItem.ToString().Contains(r.ij(932634974)))
             {
                 this.radioSQLStan.Checked = true;
-                List<string> datauser;
-                datauser = DatabaseHelper.ai();
-                if (datauser.Count > 0)
+                List<string> databaseNames = DatabaseHelper.GetDatabaseNames();
+                if (databaseNames.Count > 0)
                 {
-                    foreach (string userSQL in datauser)
+                    foreach (string databaseName in databaseNames)
                     {
-                        this.cmbServicer.Items.Add(userSQL);
+                        this.cmbDatabase.Items.Add(databaseName);
                     }
                     // When databases were found, the first is selected and the login name and
                     // password boxes are disabled.
-                    this.cmbServicer.SelectedIndex = 0;
+                    this.cmbDatabase.SelectedIndex = 0;
                     this.txtLogName.Enabled = false;
                     this.txtLogPwd.Enabled = false;
                 }
@@ -119,7 +118,7 @@ public sealed class ServerConnectionForm : Form
                 {
                     // When no databases came back, the database box is disabled and the user is
                     // told.
-                    this.cmbServicer.Enabled = false;
+                    this.cmbDatabase.Enabled = false;
                     MessageBox.Show(r.ij(932634946), r.ij(932634698), MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
                 }
 
@@ -130,7 +129,7 @@ public sealed class ServerConnectionForm : Form
     /// <summary>
     /// 关闭服务器管理对话窗体
     /// </summary>
-    private void cance_Click(object sender, EventArgs e)
+    private void btnCancel_Click(object sender, EventArgs e)
     {
         this.Close();
     }
@@ -142,17 +141,17 @@ public sealed class ServerConnectionForm : Form
     {
         // The string joins the selected server and database between fixed parts, so nothing is
         // tried until each combo has a selection.
-        if (this.cmbServerUser.SelectedItem == null || this.cmbServicer.SelectedItem == null)
+        if (this.cmbServer.SelectedItem == null || this.cmbDatabase.SelectedItem == null)
         {
             return;
         }
-        string connstr = r.ij(932636317) + this.cmbServerUser.SelectedItem.ToString() + r.ij(932636298) + this.cmbServicer.SelectedItem.ToString() + r.ij(932636377);
+        string connstr = r.ij(932636317) + this.cmbServer.SelectedItem.ToString() + r.ij(932636298) + this.cmbDatabase.SelectedItem.ToString() + r.ij(932636377);
 
         //尝试使用这个连接
-        SqlConnection ServerConnn = new SqlConnection(connstr);
+        SqlConnection serverConnection = new SqlConnection(connstr);
         try
         {
-            ServerConnn.Open();
+            serverConnection.Open();
             MessageBox.Show(r.ij(932636353), r.ij(932634698), MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
         }
         catch (Exception ex)
@@ -160,7 +159,7 @@ public sealed class ServerConnectionForm : Form
             MessageBox.Show(r.ij(932636400) + ex.Message, r.ij(932634698), MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
         }
         // Close runs after either outcome, including when Open failed.
-        ServerConnn.Close();
+        serverConnection.Close();
     }
 
     /// <summary>
@@ -168,21 +167,21 @@ public sealed class ServerConnectionForm : Form
     /// </summary>
     private void btnLoginConnect_Click(object sender, EventArgs e)
     {
-        if (this.cmbServerUser.SelectedItem == null || this.cmbServicer.SelectedItem == null)
+        if (this.cmbServer.SelectedItem == null || this.cmbDatabase.SelectedItem == null)
         {
             return;
         }
-        string connstr = r.ij(932636317) + this.cmbServerUser.SelectedItem.ToString() + r.ij(932636298) + this.cmbServicer.SelectedItem.ToString() + r.ij(932636377);
+        string connstr = r.ij(932636317) + this.cmbServer.SelectedItem.ToString() + r.ij(932636298) + this.cmbDatabase.SelectedItem.ToString() + r.ij(932636377);
 
         //尝试使用这个连接
-        SqlConnection ServerConnn = new SqlConnection(connstr);
+        SqlConnection serverConnection = new SqlConnection(connstr);
         try
         {
             // The store is written only after Open succeeds, so an unreachable server is never
             // saved. The dialog then returns OK.
-            ServerConnn.Open();
-            ServerConnn.Close();
-            this.connectionStore.hc(connstr, this.cmbServicer.SelectedItem.ToString());
+            serverConnection.Open();
+            serverConnection.Close();
+            this.connectionStore.Save(connstr, this.cmbDatabase.SelectedItem.ToString());
             this.DialogResult = DialogResult.OK;
             this.Close();
         }
@@ -219,11 +218,11 @@ public sealed class ServerConnectionForm : Form
         this.grpServer = new System.Windows.Forms.GroupBox();
         this.btnFindDatabase = new System.Windows.Forms.Button();
         this.btnFindServer = new System.Windows.Forms.Button();
-        this.cmbServerUser = new System.Windows.Forms.ComboBox();
+        this.cmbServer = new System.Windows.Forms.ComboBox();
         this.radioSQLAuto = new System.Windows.Forms.RadioButton();
         this.radioSQLStan = new System.Windows.Forms.RadioButton();
         this.lblAuth = new System.Windows.Forms.Label();
-        this.cmbServicer = new System.Windows.Forms.ComboBox();
+        this.cmbDatabase = new System.Windows.Forms.ComboBox();
         this.lblDatabase = new System.Windows.Forms.Label();
         this.lblServer = new System.Windows.Forms.Label();
         this.grpLogin = new System.Windows.Forms.GroupBox();
@@ -244,11 +243,11 @@ public sealed class ServerConnectionForm : Form
         this.grpServer.BackgroundImage = ((System.Drawing.Image)(resources.GetObject(r.ij(932636193))));
         this.grpServer.Controls.Add(this.btnFindDatabase);
         this.grpServer.Controls.Add(this.btnFindServer);
-        this.grpServer.Controls.Add(this.cmbServerUser);
+        this.grpServer.Controls.Add(this.cmbServer);
         this.grpServer.Controls.Add(this.radioSQLAuto);
         this.grpServer.Controls.Add(this.radioSQLStan);
         this.grpServer.Controls.Add(this.lblAuth);
-        this.grpServer.Controls.Add(this.cmbServicer);
+        this.grpServer.Controls.Add(this.cmbDatabase);
         this.grpServer.Controls.Add(this.lblDatabase);
         this.grpServer.Controls.Add(this.lblServer);
         this.grpServer.Location = new System.Drawing.Point(13, 13);
@@ -277,13 +276,13 @@ public sealed class ServerConnectionForm : Form
         this.btnFindServer.UseVisualStyleBackColor = true;
         this.btnFindServer.Click += new System.EventHandler(this.btnFindServer_Click);
         // 
-        // cmbServerUser
+        // cmbServer
         // 
-        this.cmbServerUser.FormattingEnabled = true;
-        this.cmbServerUser.Location = new System.Drawing.Point(97, 18);
-        this.cmbServerUser.Name = r.ij(932636544);
-        this.cmbServerUser.Size = new System.Drawing.Size(132, 20);
-        this.cmbServerUser.TabIndex = 11;
+        this.cmbServer.FormattingEnabled = true;
+        this.cmbServer.Location = new System.Drawing.Point(97, 18);
+        this.cmbServer.Name = r.ij(932636544);
+        this.cmbServer.Size = new System.Drawing.Size(132, 20);
+        this.cmbServer.TabIndex = 11;
         // 
         // radioSQLAuto
         // 
@@ -313,13 +312,13 @@ public sealed class ServerConnectionForm : Form
         this.lblAuth.TabIndex = 8;
         this.lblAuth.Text = r.ij(932636651);
         // 
-        // cmbServicer
+        // cmbDatabase
         // 
-        this.cmbServicer.FormattingEnabled = true;
-        this.cmbServicer.Location = new System.Drawing.Point(97, 68);
-        this.cmbServicer.Name = r.ij(932636442);
-        this.cmbServicer.Size = new System.Drawing.Size(132, 20);
-        this.cmbServicer.TabIndex = 7;
+        this.cmbDatabase.FormattingEnabled = true;
+        this.cmbDatabase.Location = new System.Drawing.Point(97, 68);
+        this.cmbDatabase.Name = r.ij(932636442);
+        this.cmbDatabase.Size = new System.Drawing.Size(132, 20);
+        this.cmbDatabase.TabIndex = 7;
         // 
         // lblDatabase
         // 
@@ -399,7 +398,7 @@ public sealed class ServerConnectionForm : Form
         this.btnCancel.TabIndex = 3;
         this.btnCancel.Text = r.ij(932635660);
         this.btnCancel.UseVisualStyleBackColor = true;
-        this.btnCancel.Click += new System.EventHandler(this.cance_Click);
+        this.btnCancel.Click += new System.EventHandler(this.btnCancel_Click);
         // 
         // btnTest
         // 

@@ -12,7 +12,7 @@ public sealed class ServerFinder
     /// <summary>
     /// 返回本机SQL Server实例的名称,默认实例为服务器名,命名实例为"服务器名\实例名"
     /// </summary>
-    public string[] hw()
+    public string[] FindServers()
     {
         List<string> names = new List<string>();
         using (UdpClient udp = new UdpClient())

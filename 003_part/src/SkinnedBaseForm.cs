@@ -11,7 +11,7 @@ public class SkinnedBaseForm : Form
     /// <summary>
     /// Base form for the skinned windows. Derived forms set up their own controls.
     /// </summary>
-    private SkinningManager SM;
+    private SkinningManager skinningManager;
     #endregion
 
     #region 构造函数
