@@ -16,7 +16,7 @@ using System.Threading;
 			{
 				// The identity hash of the Type object names the generated class, so each entity
 				// type gets its own class name within its assembly.
-				int ModuleCount=RuntimeHelpers.GetHashCode(tType);
+				int EntityTypeHashCode=RuntimeHelpers.GetHashCode(tType);
 				StringBuilder code=new StringBuilder();
 				code.AppendLine("using System;");
 				code.AppendLine("using System.Collections.Generic;");
@@ -26,7 +26,7 @@ using System.Threading;
 				code.AppendLine("using System.Configuration;");
 				code.AppendLine("using Moon.Orm;");
 				code.AppendLine("namespace Moon.Orm{");
-				code.AppendLine("public class Moon"+ModuleCount+" {");
+				code.AppendLine("public class Moon"+EntityTypeHashCode+" {");
 				code.AppendLine("public static object GetList(string sql,DB db){");
 				code.AppendLine("List<" + tType.FullName + "> list=new List<" + tType.FullName + ">();");
 				

@@ -14,9 +14,9 @@ namespace Moon.Orm
 				if (GlobalData.WRITE_LOG_ENABLED)
 				{
 					StreamWriter streamWriter = new StreamWriter(GlobalData.LOG_PATH, true);
-					string value = d.ar(676946486) + DateTime.Now.ToString() + d.ar(676946677);
-					string value2 = d.ar(676937948);
-					streamWriter.WriteLine(value + sql + value2);
+					string prefix = d.ar(676946486) + DateTime.Now.ToString() + d.ar(676946677);
+					string suffix = d.ar(676937948);
+					streamWriter.WriteLine(prefix + sql + suffix);
 					streamWriter.Close();
 				}
 			}

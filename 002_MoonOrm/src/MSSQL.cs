@@ -38,13 +38,12 @@ namespace Moon.Orm
 		}
 		public override List<T> GetPagedListDesc<T>(int startIndex, int endIndex, Field primaryKey, Field condition)
 		{
-			string arg = "SELECT COUNT(*)  FROM " + primaryKey.TableName + " WHERE " + WhereChecker.ToSafeString(condition.WhereContent);
-			long num = Convert.ToInt64(this.GetFirstData(arg));
-			long num2 = num - (long)startIndex + 1L;
-			long num3 = num - (long)endIndex + 1L;
-			string memberName = "Select Top " + (endIndex - startIndex + 1) + " * From (Select Top " + num2 + " * From " + primaryKey.TableName + " Where " + condition.WhereContent + " Order By " + primaryKey.FieldName + ") " + primaryKey.TableName + "_ Order By " + primaryKey.FieldName + " Desc";
-			DBFactory.CurrentSql = memberName;
-			DbDataReader dbDataReader = this.GetDbDataReader(memberName);
+			string testCommand = "SELECT COUNT(*)  FROM " + primaryKey.TableName + " WHERE " + WhereChecker.ToSafeString(condition.WhereContent);
+			long count = Convert.ToInt64(this.GetFirstData(testCommand));
+			long start = count - startIndex + 1;
+			string cmdString = "Select Top " + (endIndex - startIndex + 1) + " * From (Select Top " + start + " * From " + primaryKey.TableName + " Where " + condition.WhereContent + " Order By " + primaryKey.FieldName + ") " + primaryKey.TableName + "_ Order By " + primaryKey.FieldName + " Desc";
+			DBFactory.CurrentSql = cmdString;
+			DbDataReader dbDataReader = this.GetDbDataReader(cmdString);
 			List<T> list = new List<T>();
 			try
 			{
@@ -62,13 +61,12 @@ namespace Moon.Orm
 		}
 		public override List<T> GetPagedListDesc<T>(int startIndex, int endIndex, Field primaryKey, string sqlsForTempTable)
 		{
-			string str = "Select Count(*)from (" + sqlsForTempTable + ") temp";
-			long num = Convert.ToInt64(this.GetFirstData(str));
-			long num2 = num - (long)startIndex + 1L;
-			long num3 = num - (long)endIndex + 1L;
-			string str2 = "Select Top " + (endIndex - startIndex + 1) + " temp.* From (Select Top " + num2 + " * From (" + sqlsForTempTable + ") as temp_ Order By " + primaryKey.FieldName + ") as temp  Order By temp." + primaryKey.FieldName + " Desc";
-			DBFactory.CurrentSql = str2;
-			DbDataReader dbDataReader = this.GetDbDataReader(str2);
+			string testCommand = "Select Count(*)from (" + sqlsForTempTable + ") temp";
+			long count = Convert.ToInt64(this.GetFirstData(testCommand));
+			long start = count - startIndex + 1;
+			string cmdString = "Select Top " + (endIndex - startIndex + 1) + " temp.* From (Select Top " + start + " * From (" + sqlsForTempTable + ") as temp_ Order By " + primaryKey.FieldName + ") as temp  Order By temp." + primaryKey.FieldName + " Desc";
+			DBFactory.CurrentSql = cmdString;
+			DbDataReader dbDataReader = this.GetDbDataReader(cmdString);
 			List<T> list = new List<T>();
 			while (dbDataReader.Read())
 			{
@@ -81,13 +79,12 @@ namespace Moon.Orm
 		public override List<T> GetWebPagedListDesc<T>(Field primaryKey, Field condition, long sumcount)
 		{
 			HttpRequest request = HttpContext.Current.Request;
-			int num = int.Parse(request.QueryString["pagestart"]);
-			int num2 = int.Parse(request.QueryString["pageend"]);
-			long num3 = sumcount - (long)num + 1L;
-			long num4 = sumcount - (long)num2 + 1L;
-			string memberName = "Select Top " + (num2 - num + 1) + " * From (Select Top " + num3 + " * From " + primaryKey.TableName + " Where " + condition.WhereContent + " Order By " + primaryKey.FieldName + ") " + primaryKey.TableName + "_ Order By " + primaryKey.FieldName + " Desc";
-			DBFactory.CurrentSql = memberName;
-			DbDataReader dbDataReader = this.GetDbDataReader(memberName);
+			int startIndex = int.Parse(request.QueryString["pagestart"]);
+			int endIndex = int.Parse(request.QueryString["pageend"]);
+			long start = sumcount - startIndex + 1;
+			string cmdString = "Select Top " + (endIndex - startIndex + 1) + " * From (Select Top " + start + " * From " + primaryKey.TableName + " Where " + condition.WhereContent + " Order By " + primaryKey.FieldName + ") " + primaryKey.TableName + "_ Order By " + primaryKey.FieldName + " Desc";
+			DBFactory.CurrentSql = cmdString;
+			DbDataReader dbDataReader = this.GetDbDataReader(cmdString);
 			List<T> list = new List<T>();
 			while (dbDataReader.Read())
 			{
@@ -108,9 +105,9 @@ namespace Moon.Orm
 			}
 			else
 			{
-				int num = int.Parse(request.QueryString["pagestart"]);
-				int num2 = int.Parse(request.QueryString["pageend"]);
-				result = this.GetPagedListDesc<T>(num, num2, primaryKey, condition);
+				int startIndex = int.Parse(request.QueryString["pagestart"]);
+				int endIndex = int.Parse(request.QueryString["pageend"]);
+				result = this.GetPagedListDesc<T>(startIndex, endIndex, primaryKey, condition);
 			}
 			return result;
 		}
@@ -140,11 +137,11 @@ namespace Moon.Orm
 				sql += ";select scope_identity()";
 			}
 			SqlCommand sqlCommand = (SqlCommand)this.GetDbCommand(sql);
-			int num = 1;
+			int index = 1;
 			foreach (KeyValuePair<string, object> current in parameters)
 			{
-				sqlCommand.Parameters.AddWithValue("@P" + num, current.Value);
-				num++;
+				sqlCommand.Parameters.AddWithValue("@P" + index, current.Value);
+				index++;
 			}
 			if (sqlCommand.Connection.State == ConnectionState.Closed)
 			{
@@ -264,13 +261,12 @@ namespace Moon.Orm
 		public override List<T> GetWebPagedListDesc<T>(Field primaryKey, Field condition, long sumcount, DbConnection conn)
 		{
 			HttpRequest request = HttpContext.Current.Request;
-			int num = int.Parse(request.QueryString["pagestart"]);
-			int num2 = int.Parse(request.QueryString["pageend"]);
-			long num3 = sumcount - (long)num + 1L;
-			long num4 = sumcount - (long)num2 + 1L;
-			string memberName = "Select Top " + (num2 - num + 1) + " * From (Select Top " + num3 + " * From " + primaryKey.TableName + " Where " + condition.WhereContent + " Order By " + primaryKey.FieldName + ") " + primaryKey.TableName + "_ Order By " + primaryKey.FieldName + " Desc";
-			DBFactory.CurrentSql = memberName;
-			DbDataReader dbDataReader = this.GetDbDataReader(memberName, conn);
+			int startIndex = int.Parse(request.QueryString["pagestart"]);
+			int endIndex = int.Parse(request.QueryString["pageend"]);
+			long start = sumcount - startIndex + 1;
+			string cmdString = "Select Top " + (endIndex - startIndex + 1) + " * From (Select Top " + start + " * From " + primaryKey.TableName + " Where " + condition.WhereContent + " Order By " + primaryKey.FieldName + ") " + primaryKey.TableName + "_ Order By " + primaryKey.FieldName + " Desc";
+			DBFactory.CurrentSql = cmdString;
+			DbDataReader dbDataReader = this.GetDbDataReader(cmdString, conn);
 			List<T> list = new List<T>();
 		    while (dbDataReader.Read())
 		    {
@@ -291,9 +287,9 @@ namespace Moon.Orm
 			}
 			else
 			{
-				int num = int.Parse(request.QueryString["pagestart"]);
-				int num2 = int.Parse(request.QueryString["pageend"]);
-				result = this.GetPagedListDesc<T>(num, num2, primaryKey, condition, conn);
+				int startIndex = int.Parse(request.QueryString["pagestart"]);
+				int endIndex = int.Parse(request.QueryString["pageend"]);
+				result = this.GetPagedListDesc<T>(startIndex, endIndex, primaryKey, condition, conn);
 			}
 			return result;
 		}
@@ -308,13 +304,12 @@ namespace Moon.Orm
 		}
 		public override List<T> GetPagedListDesc<T>(int startIndex, int endIndex, Field primaryKey, string sqlsForTempTable, DbConnection conn)
 		{
-			string str = "Select Count(*)from (" + sqlsForTempTable + ") temp";
-			long num = Convert.ToInt64(this.GetFirstData(str, conn));
-			long num2 = num - (long)startIndex + 1L;
-			long num3 = num - (long)endIndex + 1L;
-			string str2 = "Select Top " + (endIndex - startIndex + 1) + " temp.* From (Select Top " + num2 + " * From (" + sqlsForTempTable + ") as temp_ Order By " + primaryKey.FieldName + ") as temp  Order By temp." + primaryKey.FieldName +" Desc";
-			DBFactory.CurrentSql = str2;
-			DbDataReader dbDataReader = this.GetDbDataReader(str2, conn);
+			string testCommand = "Select Count(*)from (" + sqlsForTempTable + ") temp";
+			long count = Convert.ToInt64(this.GetFirstData(testCommand, conn));
+			long start = count - startIndex + 1;
+			string cmdString = "Select Top " + (endIndex - startIndex + 1) + " temp.* From (Select Top " + start + " * From (" + sqlsForTempTable + ") as temp_ Order By " + primaryKey.FieldName + ") as temp  Order By temp." + primaryKey.FieldName +" Desc";
+			DBFactory.CurrentSql = cmdString;
+			DbDataReader dbDataReader = this.GetDbDataReader(cmdString, conn);
 			List<T> list = new List<T>();
 			while (dbDataReader.Read())
 			{
@@ -326,13 +321,12 @@ namespace Moon.Orm
 		}
 		public override List<T> GetPagedListDesc<T>(int startIndex, int endIndex, Field primaryKey, Field condition, DbConnection conn)
 		{
-			string arg = "SELECT COUNT(*)  FROM " + primaryKey.TableName + " WHERE " + WhereChecker.ToSafeString(condition.WhereContent);
-			long num = Convert.ToInt64(this.GetFirstData(arg, conn));
-			long num2 = num - (long)startIndex + 1L;
-			long num3 = num - (long)endIndex + 1L;
-			string memberName = "Select Top " + (endIndex - startIndex + 1) + " * From (Select Top " + num2 + " * From " + primaryKey.TableName + " Where " + condition.WhereContent + " Order By " + primaryKey.FieldName + ") " + primaryKey.TableName + "_ Order By " + primaryKey.FieldName + " Desc";
-			DBFactory.CurrentSql = memberName;
-			DbDataReader dbDataReader = this.GetDbDataReader(memberName, conn);
+			string testCommand = "SELECT COUNT(*)  FROM " + primaryKey.TableName + " WHERE " + WhereChecker.ToSafeString(condition.WhereContent);
+			long count = Convert.ToInt64(this.GetFirstData(testCommand, conn));
+			long start = count - startIndex + 1;
+			string cmdString = "Select Top " + (endIndex - startIndex + 1) + " * From (Select Top " + start + " * From " + primaryKey.TableName + " Where " + condition.WhereContent + " Order By " + primaryKey.FieldName + ") " + primaryKey.TableName + "_ Order By " + primaryKey.FieldName + " Desc";
+			DBFactory.CurrentSql = cmdString;
+			DbDataReader dbDataReader = this.GetDbDataReader(cmdString, conn);
 			List<T> list = new List<T>();
 			while (dbDataReader.Read())
 			{
@@ -400,11 +394,11 @@ namespace Moon.Orm
 				sql += ";select scope_identity()";
 			}
 			SqlCommand sqlCommand = (SqlCommand)this.GetDbCommand(sql, conn);
-			int num = 1;
+			int index = 1;
 			foreach (KeyValuePair<string, object> current in parameters)
 			{
-				sqlCommand.Parameters.AddWithValue("@P" + num, current.Value);
-				num++;
+				sqlCommand.Parameters.AddWithValue("@P" + index, current.Value);
+				index++;
 			}
 			if (sqlCommand.Connection.State == ConnectionState.Closed)
 			{
@@ -425,11 +419,11 @@ namespace Moon.Orm
 				sql += ";select scope_identity()";
 			}
 			SqlCommand sqlCommand = (SqlCommand)this.GetDbCommand(sql, tran);
-			int num = 1;
+			int index = 1;
 			foreach (KeyValuePair<string, object> current in parameters)
 			{
-				sqlCommand.Parameters.AddWithValue("@P" + num, current.Value);
-				num++;
+				sqlCommand.Parameters.AddWithValue("@P" + index, current.Value);
+				index++;
 			}
 			if (sqlCommand.Connection.State == ConnectionState.Closed)
 			{
@@ -497,43 +491,43 @@ namespace Moon.Orm
 				for (int i = 0; i < selectedfields.Length; i++)
 				{
 					Field field = selectedfields[i];
-					string str = field.TableName + "." + field.FieldName;
+					string columnName = field.TableName + "." + field.FieldName;
 					if (i == selectedfields.Length - 1)
 					{
-						stringBuilder.Append(str);
+						stringBuilder.Append(columnName);
 					}
 					else
 					{
-						stringBuilder.Append(str + ",");
+						stringBuilder.Append(columnName + ",");
 					}
 				}
 			}
-			string name = typeof(LeftT).Name;
-			stringBuilder.Append(" From " + name + " ");
-			string name2 = typeof(RightT).Name;
-			stringBuilder.Append("Left  Join " + name2 + " ");
+			string leftTableName = typeof(LeftT).Name;
+			stringBuilder.Append(" From " + leftTableName + " ");
+			string rightTableName = typeof(RightT).Name;
+			stringBuilder.Append("Left  Join " + rightTableName + " ");
 			stringBuilder.Append("On " + onCondition.WhereContent + " ");
 			stringBuilder.Append("Where " + whereCondition.WhereContent);
-			string text = stringBuilder.ToString();
-			DBFactory.CurrentSql = text;
-			DbDataReader dbDataReader = this.GetDbDataReader(text);
+			string cmdString = stringBuilder.ToString();
+			DBFactory.CurrentSql = cmdString;
+			DbDataReader dbDataReader = this.GetDbDataReader(cmdString);
 			List<JoinData<LeftT, RightT>> list = new List<JoinData<LeftT, RightT>>();
 			while (dbDataReader.Read())
 			{
 				JoinData<LeftT, RightT> joinData = new JoinData<LeftT, RightT>();
-			    joinData.Left = (default(LeftT) != null ? default(LeftT) : Activator.CreateInstance<LeftT>());
-			    joinData.Right = (default(RightT) != null ? default(RightT) : Activator.CreateInstance<RightT>());
+			    joinData.Left = new LeftT();
+			    joinData.Right = new RightT();
 				int fieldCount = dbDataReader.FieldCount;
 				for (int i = 0; i < fieldCount; i++)
 				{
 					if (!dbDataReader.IsDBNull(i))
 					{
-						string name3 = dbDataReader.GetName(i);
+						string fieldName = dbDataReader.GetName(i);
 						object value = dbDataReader[i];
 						if (value != null)
 						{
-							MoonFastInvoker<LeftT>.SetTValue(joinData.Left, name3, value);
-							MoonFastInvoker<RightT>.SetTValue(joinData.Right, name3, value);
+							MoonFastInvoker<LeftT>.SetTValue(joinData.Left, fieldName, value);
+							MoonFastInvoker<RightT>.SetTValue(joinData.Right, fieldName, value);
 						}
 					}
 				}
@@ -556,50 +550,50 @@ namespace Moon.Orm
                 for (int i = 0; i < selectedfields.Length; i++)
                 {
                     Field field = selectedfields[i];
-                    string str = field.TableName + "." + field.FieldName;
+                    string columnName = field.TableName + "." + field.FieldName;
                     if (i == selectedfields.Length - 1)
                     {
-                        stringBuilder.Append(str);
+                        stringBuilder.Append(columnName);
                     }
                     else
                     {
-                        stringBuilder.Append(str + ",");
+                        stringBuilder.Append(columnName + ",");
                     }
                 }
             }
-            string name = typeof(LeftT).Name;
-            stringBuilder.Append(" From " + name + " ");
-            string name2 = typeof (RightT).Name;
-            stringBuilder.Append("Right Join " + name2 + " ");
+            string leftTableName = typeof(LeftT).Name;
+            stringBuilder.Append(" From " + leftTableName + " ");
+            string rightTableName = typeof (RightT).Name;
+            stringBuilder.Append("Right Join " + rightTableName + " ");
             stringBuilder.Append("On " + onCondition.WhereContent + " ");
             stringBuilder.Append("Where " + whereCondition.WhereContent);
-            string text = stringBuilder.ToString();
-            DBFactory.CurrentSql = text;
-            DbDataReader dbDataReader = this.GetDbDataReader(text);
+            string cmdString = stringBuilder.ToString();
+            DBFactory.CurrentSql = cmdString;
+            DbDataReader dbDataReader = this.GetDbDataReader(cmdString);
             List<JoinData<LeftT, RightT>> list = new List<JoinData<LeftT, RightT>>();
             while (dbDataReader.Read())
             {
 
                 JoinData<LeftT, RightT> joinData = new JoinData<LeftT, RightT>();
-                joinData.Left = (default(LeftT) != null ? default(LeftT) : Activator.CreateInstance<LeftT>());
-                joinData.Right = (default(RightT) != null ? default(RightT) : Activator.CreateInstance<RightT>());
+                joinData.Left = new LeftT();
+                joinData.Right = new RightT();
                 int fieldCount = dbDataReader.FieldCount;
                 for (int i = 0; i < fieldCount; i++)
                 {
                     if (!dbDataReader.IsDBNull(i))
                     {
-                        string name3 = dbDataReader.GetName(i);
+                        string fieldName = dbDataReader.GetName(i);
                         object value = dbDataReader[i];
                         if (value != null)
                         {
                             var leftt = typeof(LeftT);
-                            var lt_property = leftt.GetProperty(name3,BindingFlags.Public|BindingFlags.Instance|BindingFlags.IgnoreCase);
+                            var lt_property = leftt.GetProperty(fieldName,BindingFlags.Public|BindingFlags.Instance|BindingFlags.IgnoreCase);
                             if (lt_property!=null)
                             {
                                 MoonFastInvoker<LeftT>.SetTValue(joinData.Left, lt_property, value);
                             }
                             var rightt = typeof (RightT);
-                            var rt_property = rightt.GetProperty(name3, BindingFlags.Public | BindingFlags.Instance | BindingFlags.IgnoreCase);
+                            var rt_property = rightt.GetProperty(fieldName, BindingFlags.Public | BindingFlags.Instance | BindingFlags.IgnoreCase);
                             if (rt_property != null)
                             {
                                 MoonFastInvoker<RightT>.SetTValue(joinData.Right, rt_property, value);

@@ -29,11 +29,10 @@ namespace Moon.Orm
         {
             this.ConnectionString = connectionString;
             this.DBType = DatabasesType.MYSQL;
-            string oracleAssemblyFile = ConfigurationManager.AppSettings["MysqlAssemblyFile"];
-            string dllPath = oracleAssemblyFile;
+            string mysqlAssemblyFile = ConfigurationManager.AppSettings["MysqlAssemblyFile"];
             try
             {
-                mysqlAssembly = Assembly.LoadFile(dllPath);
+                mysqlAssembly = Assembly.LoadFile(mysqlAssemblyFile);
             }
             catch (FileNotFoundException)
             {
@@ -889,8 +888,8 @@ namespace Moon.Orm
                 System.Type[] typeOfParamater = { typeof(string), typeof(object) };
                 ConstructorInfo cinfo = type.GetConstructor(typeOfParamater);
                 object[] obj = { param.ParameterName, param.Value };
-                var obj2 = cinfo.Invoke(obj);
-                command.Parameters.Add(obj2);
+                var mySqlParameter = cinfo.Invoke(obj);
+                command.Parameters.Add(mySqlParameter);
             }
 
             if (command.Connection.State == System.Data.ConnectionState.Closed)

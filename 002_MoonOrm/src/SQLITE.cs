@@ -927,11 +927,11 @@ namespace Moon.Orm
 				}
 			}
 
-			string leftcontent = typeof(LeftT).Name;
-			sql.Append(" from " + leftcontent + " ");
+			string leftTableName = typeof(LeftT).Name;
+			sql.Append(" from " + leftTableName + " ");
 			//开始构造相应的right的表参数
-			string rightcontent = typeof(RightT).Name;
-			sql.Append(" left join " + rightcontent + " ");
+			string rightTableName = typeof(RightT).Name;
+			sql.Append(" left join " + rightTableName + " ");
 			//查找相应的关键字.
 			sql.Append(" on " + onCondition.WhereContent + " ");
 			//添加where条件语句
@@ -1022,12 +1022,12 @@ namespace Moon.Orm
 			}
 
 			//接着构造左表的
-			string leftcontent = typeof(LeftT).Name;
-			sql.Append(" from " + leftcontent + " ");
+			string leftTableName = typeof(LeftT).Name;
+			sql.Append(" from " + leftTableName + " ");
 			//接着构造右表的
 			//开始构造相应的right的表参数
-			string rightcontent = typeof(RightT).Name;
-			sql.Append(" right join " + rightcontent + " ");
+			string rightTableName = typeof(RightT).Name;
+			sql.Append(" right join " + rightTableName + " ");
 			//查找相应的关键字.
 			sql.Append(" on " + onCondition.WhereContent + " ");
 			//添加where条件语句

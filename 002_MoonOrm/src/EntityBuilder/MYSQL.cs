@@ -242,8 +242,8 @@ namespace Moon.Orm.EntityBuilder
             }
             // The joined composite name matches no single column, so the loop above never emits a
             // getBy_ for it. This adds one and passes true as the key flag.
-            bool IsJH = TableIsCompositePK(tableName);
-            if (IsJH)
+            bool isCompositePK = TableIsCompositePK(tableName);
+            if (isCompositePK)
             {
                 sbr.Append("        public object getBy_" + GetPrimaryKeyName(tableName) + "(object value)" + GlobalStr.newLine + "        {" + GlobalStr.newLine + "            return base.GetValueByField(\"" + GetPrimaryKeyName(tableName) + "\", value, true, \"" + tableName + "\");" + GlobalStr.newLine + "        }" + GlobalStr.newLine);
             }
@@ -291,32 +291,29 @@ namespace Moon.Orm.EntityBuilder
         public override List<string> GetDBsAllTableList(string linkString, string databaseName)
         {
             string MySqlAssemblyPath = ConfigurationManager.AppSettings[GlobalAttribute.MySqlProviderPathName];
-            string MySqlAssemblyPath2 = MySqlAssemblyPath;
             // The connector is loaded from the path in app settings and its types are found by
             // full name. asm.GetType returns null when the name is absent, and the GetConstructor
             // call that follows then throws.
-            Assembly asm = Assembly.LoadFile(MySqlAssemblyPath2);
+            Assembly asm = Assembly.LoadFile(MySqlAssemblyPath);
             DbConnection dbCon = null;
-            Type cloneType = asm.GetType("MySql.Data.MySqlClient.MySqlConnection");
+            Type connectionType = asm.GetType("MySql.Data.MySqlClient.MySqlConnection");
             Type[] classArgsTypeT = { typeof(string) };
-            System.Reflection.ConstructorInfo classConstructT = cloneType.GetConstructor(classArgsTypeT);
-            System.Reflection.ConstructorInfo CloneConstruct = classConstructT;
-            Object cloneObj = CloneConstruct.Invoke(new Object[] { linkString });
-            dbCon = (DbConnection)cloneObj;
+            System.Reflection.ConstructorInfo classConstructT = connectionType.GetConstructor(classArgsTypeT);
+            Object connectionObj = classConstructT.Invoke(new Object[] { linkString });
+            dbCon = (DbConnection)connectionObj;
             dbCon.Open();
-            string sql222 = "Select table_name From information_schema.TABLES where table_schema = '" + EscapeSql(databaseName) + "' and TABLE_TYPE = 'BASE TABLE';";
-            Type cloneCommandType = asm.GetType("MySql.Data.MySqlClient.MySqlCommand");
+            string sql = "Select table_name From information_schema.TABLES where table_schema = '" + EscapeSql(databaseName) + "' and TABLE_TYPE = 'BASE TABLE';";
+            Type commandType = asm.GetType("MySql.Data.MySqlClient.MySqlCommand");
             Type classArgsType = typeof(String);
             // The command constructor is looked up by (string, exact runtime type of the
             // connection), which matches MySqlCommand(string, MySqlConnection) in the loaded
             // connector.
             Type[] classArgsType2 = { classArgsType, dbCon.GetType() };
-            System.Reflection.ConstructorInfo classConstruct = cloneCommandType.GetConstructor(classArgsType2);
-            System.Reflection.ConstructorInfo construct = classConstruct;
-            Object obj = construct.Invoke(new Object[] { sql222, dbCon });
+            System.Reflection.ConstructorInfo classConstruct = commandType.GetConstructor(classArgsType2);
+            Object obj = classConstruct.Invoke(new Object[] { sql, dbCon });
             DbCommand cmd = (DbCommand)obj;
             cmd.CommandType = System.Data.CommandType.Text;
-            cmd.CommandText = sql222;
+            cmd.CommandText = sql;
 
             List<string> tableNameList = new List<string>();
             DbDataReader reader = cmd.ExecuteReader();

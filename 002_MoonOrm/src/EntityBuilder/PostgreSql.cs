@@ -189,8 +189,8 @@ namespace Moon.Orm.EntityBuilder
             string PkString = DbEngine.GetFirstData(sql).ToString();
             // string_agg separates key columns with commas, so any comma means more than one key
             // column.
-            bool IsCom = PkString.Contains(",");
-            return IsCom;
+            bool isCompositePK = PkString.Contains(",");
+            return isCompositePK;
         }
 
         /// <summary>
@@ -251,8 +251,8 @@ namespace Moon.Orm.EntityBuilder
                 bool isPK = (item.Key == ModelTable.PrimaryKey.FieldName);
                 sbr.Append("        public object getBy_" + item.Key + "(object value)" + GlobalStr.newLine + "        {" + GlobalStr.newLine + "            return base.GetValueByField(\"" + item.Key + "\", value, " + isPK.ToString().ToLower() + ", \"" + tableName + "\");" + GlobalStr.newLine + "        }" + GlobalStr.newLine);
             }
-            bool IsJH = TableIsCompositePK(tableName);
-            if (IsJH)
+            bool isCompositePK = TableIsCompositePK(tableName);
+            if (isCompositePK)
             {
                 // The joined composite name matches no single column, so the loop above never
                 // emits a getBy_ for it. This adds one and passes true as the key flag.

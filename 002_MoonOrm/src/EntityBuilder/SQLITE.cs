@@ -165,10 +165,10 @@ namespace Moon.Orm.EntityBuilder
         public override bool GetIsIdentityPrimaryKey(string primaryKeyName, string tableName)
         {
             string sql = "pragma table_info(" + QuoteTableName(tableName) + ")";
-            string primaryKeyName2 = DbEngine.GetDataTable(sql).Select("pk=1")[0]["type"].ToString().ToUpper();
+            string primaryKeyType = DbEngine.GetDataTable(sql).Select("pk=1")[0]["type"].ToString().ToUpper();
             // Only the exact declared type INTEGER, in any letter case, counts as identity; "INT"
             // or "BIGINT" returns false.
-            if (primaryKeyName2 == "INTEGER")
+            if (primaryKeyType == "INTEGER")
             {
                 return true;
             }
@@ -201,14 +201,14 @@ namespace Moon.Orm.EntityBuilder
             IsIdentityPrimaryKey = " + ts.IsIdentityPrimaryKey.ToString().ToLower() + ";");
             sb.Append(@"
         }");
-            object myDdString;
+            object dbType;
             string _DbString;
             foreach (var item in fields)
             {
                 bool isPK = item.Key == ts.PrimaryKey.FieldName;
                 string isPKStr = isPK.ToString().ToLower();
-                myDdString = FieldDbTypeHelper.GetSqliteDbTypeByTypeName(item.Value.FieldType);
-                _DbString = myDdString.ToString();
+                dbType = FieldDbTypeHelper.GetSqliteDbTypeByTypeName(item.Value.FieldType);
+                _DbString = dbType.ToString();
                 // ToNullAbleString is given the type name and IsAllowNull, and its result is
                 // placed between the type name and the member name.
                 sb.Append(@"
@@ -257,11 +257,11 @@ using Nonam.Model;");
             // the one ModelName namespace.
             foreach (string s in TableNameList)
             {
-                string eMessage = GenerateOneEntity(s);
-                sb.Append(eMessage + '\n');
+                string strOneEntity = GenerateOneEntity(s);
+                sb.Append(strOneEntity + '\n');
 
-                string eMessage2 = GenerateOneEntitySet(s);
-                sb.Append(eMessage2 + '\n');
+                string strOneEntitySet = GenerateOneEntitySet(s);
+                sb.Append(strOneEntitySet + '\n');
             }
 
             sb.Append('}');
