@@ -55,7 +55,7 @@ public class EntityTests : IDisposable
     public void GeneratedOrderGetterReadsTheDateThenTheFlag()
     {
         CreateOrders();
-        List<Order> orders = (List<Order>)EntityGetsss.GetList("SELECT OrderDate, Finished FROM Orders ORDER BY OrderID", db);
+        List<Order> orders = (List<Order>)EntityGetOrder.GetList("SELECT OrderDate, Finished FROM Orders ORDER BY OrderID", db);
         Assert.Equal(new DateTime(2020, 5, 6, 7, 8, 9), orders[0].OrderDate);
         Assert.True(orders[0].Finished);
         Assert.Equal(DateTime.MinValue, orders[1].OrderDate);

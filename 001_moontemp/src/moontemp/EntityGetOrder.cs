@@ -5,7 +5,7 @@ using System.Collections.Generic;
 using Moon.Orm;
 
 namespace moontemp {
-    public class EntityGetsss {
+    public class EntityGetOrder {
         #region BindList
 
         /// <summary>
