@@ -9,7 +9,7 @@ using MoonDB;
 using Xunit;
 
 /// <summary>
-/// The Windows Forms program of 003_part, on the X display that .ci/services starts.
+/// The Windows Forms program MoonDB, on the X display that .ci/services starts.
 /// </summary>
 public class FormsTests
 {
@@ -27,7 +27,7 @@ public class FormsTests
     [Fact]
     public void TheProgramStartsAndWaitsInItsConnectionDialog()
     {
-        string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "003_part.exe");
+        string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "MoonDB.exe");
         using (Process program = Process.Start(new ProcessStartInfo("mono", "\"" + exe + "\"") { UseShellExecute = false }))
         {
             try

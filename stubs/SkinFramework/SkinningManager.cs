@@ -1,4 +1,4 @@
-// Stand-in for the skinning library that the forms of 003_part use; no registry serves it.
+// Stand-in for the skinning library that the forms of MoonDB use; no registry serves it.
 // It holds only what the forms set (the skin and the form it belongs to) and paints nothing,
 // so the forms look as Windows Forms draws them.
 using System.Windows.Forms;

@@ -1,4 +1,4 @@
-// A plain SQL Server stand-in for this project's tests and for the connection dialog of 003_part:
+// A plain SQL Server stand-in for this project's tests and for the connection dialog of MoonDB:
 // no SQL Server runs on these machines and no registry serves one. It speaks the TDS that Mono's
 // System.Data.SqlClient speaks on 127.0.0.1, keeps one SQLite file per database and hands each
 // statement to SQLite, and answers the SQL Server Browser request on UDP 127.0.0.1:1434.
