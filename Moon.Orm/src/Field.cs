@@ -101,8 +101,7 @@ namespace Moon.Orm
 
 		public Field BiggerThan(object value)
 		{
-			Field obj = this;
-			Field result = new Field(null, false, obj.TableName);
+			Field result = new Field(null, false, this.TableName);
 			if (!(value is DateTime))
 			{
 				value = Field.ToSqlValue(value);
@@ -111,45 +110,23 @@ namespace Moon.Orm
 			{
 				if (DBFactory.DefaultDB.DBType == DatabasesType.ACCESS)
 				{
-					result.WhereContent = string.Concat(new object[]
-					{
-						"(",
-						obj.WhereContent,
-						d.ar(676953636),
-						value,
-						d.ar(676953821)
-					});
+					result.WhereContent = "(" + this.WhereContent + d.ar(676953636) + value + d.ar(676953821);
 				}
 				else
 				{
-					result.WhereContent = string.Concat(new object[]
-					{
-						"(",
-						obj.WhereContent,
-						d.ar(676953814),
-						value,
-						"'"
-					});
+					result.WhereContent = "(" + this.WhereContent + d.ar(676953814) + value + "'";
 				}
 			}
 			else
 			{
-				result.WhereContent = string.Concat(new object[]
-				{
-					"(",
-					obj.WhereContent,
-					" > ",
-					value,
-					")"
-				});
+				result.WhereContent = "(" + this.WhereContent + " > " + value + ")";
 			}
 			return result;
 		}
 
 		public Field BiggerThan(object value,DatabasesType type)
 		{
-			Field obj = this;
-			Field result = new Field(null, false, obj.TableName);
+			Field result = new Field(null, false, this.TableName);
 			if (!(value is DateTime))
 			{
 				value = Field.ToSqlValue(value);
@@ -158,71 +135,47 @@ namespace Moon.Orm
 			{
 				if (type == DatabasesType.ACCESS)
 				{
-					result.WhereContent = string.Concat(new object[]
-					{
-						"(",
-						obj.WhereContent,
-						d.ar(676953636),
-						value,
-						d.ar(676953821)
-					});
+					result.WhereContent = "(" + this.WhereContent + d.ar(676953636) + value + d.ar(676953821);
 				}
 				else
 				{
-					result.WhereContent = string.Concat(new object[]
-					{
-						"(",
-						obj.WhereContent,
-						d.ar(676953814),
-						value,
-						"'"
-					});
+					result.WhereContent = "(" + this.WhereContent + d.ar(676953814) + value + "'";
 				}
 			}
 			else
 			{
-				result.WhereContent = string.Concat(new object[]
-				{
-					"(",
-					obj.WhereContent,
-					" > ",
-					value,
-					")"
-				});
+				result.WhereContent = "(" + this.WhereContent + " > " + value + ")";
 			}
 			return result;
 		}
 
 		public Field StartWithString(string value)
 		{
-			Field obj = this;
 			if (value != null)
 			{
 				value = DBFactory.DefaultDB.ToSimplieSafe(value);
 			}
-			return new Field(null, false, obj.TableName)
+			return new Field(null, false, this.TableName)
 			{
-				WhereContent = obj.WhereContent + " like '" + value + "%'"
+				WhereContent = this.WhereContent + " like '" + value + "%'"
 			};
 		}
 
 		public Field EndWithString(string value)
 		{
-			Field obj = this;
 			if (value != null)
 			{
 				value = DBFactory.DefaultDB.ToSimplieSafe(value);
 			}
-			return new Field(null, false, obj.TableName)
+			return new Field(null, false, this.TableName)
 			{
-				WhereContent = obj.WhereContent + " like '%" + value + "'"
+				WhereContent = this.WhereContent + " like '%" + value + "'"
 			};
 		}
 
 		public Field SmallerThan(object value)
 		{
-			Field obj = this;
-			Field result = new Field(null, false, obj.TableName);
+			Field result = new Field(null, false, this.TableName);
 			if (!(value is DateTime))
 			{
 				value = Field.ToSqlValue(value);
@@ -231,45 +184,23 @@ namespace Moon.Orm
 			{
 				if (DBFactory.DefaultDB.DBType == DatabasesType.ACCESS)
 				{
-					result.WhereContent = string.Concat(new object[]
-					{
-						"(",
-						obj.WhereContent,
-						d.ar(676953830),
-						value,
-						d.ar(676953821)
-					});
+					result.WhereContent = "(" + this.WhereContent + d.ar(676953830) + value + d.ar(676953821);
 				}
 				else
 				{
-					result.WhereContent = string.Concat(new object[]
-					{
-						"(",
-						obj.WhereContent,
-						d.ar(676953759),
-						value,
-						"'"
-					});
+					result.WhereContent = "(" + this.WhereContent + d.ar(676953759) + value + "'";
 				}
 			}
 			else
 			{
-				result.WhereContent = string.Concat(new object[]
-				{
-					"(",
-					obj.WhereContent,
-					" < ",
-					value,
-					")"
-				});
+				result.WhereContent = "(" + this.WhereContent + " < " + value + ")";
 			}
 			return result;
 		}
 
 		public Field SmallerThan(object value,DatabasesType dbType)
 		{
-			Field obj = this;
-			Field result = new Field(null, false, obj.TableName);
+			Field result = new Field(null, false, this.TableName);
 			if (!(value is DateTime))
 			{
 				value = Field.ToSqlValue(value);
@@ -278,45 +209,23 @@ namespace Moon.Orm
 			{
 				if (dbType == DatabasesType.ACCESS)
 				{
-					result.WhereContent = string.Concat(new object[]
-					{
-						"(",
-						obj.WhereContent,
-						d.ar(676953830),
-						value,
-						d.ar(676953821)
-					});
+					result.WhereContent = "(" + this.WhereContent + d.ar(676953830) + value + d.ar(676953821);
 				}
 				else
 				{
-					result.WhereContent = string.Concat(new object[]
-					{
-						"(",
-						obj.WhereContent,
-						d.ar(676953759),
-						value,
-						"'"
-					});
+					result.WhereContent = "(" + this.WhereContent + d.ar(676953759) + value + "'";
 				}
 			}
 			else
 			{
-				result.WhereContent = string.Concat(new object[]
-				{
-					"(",
-					obj.WhereContent,
-					" < ",
-					value,
-					")"
-				});
+				result.WhereContent = "(" + this.WhereContent + " < " + value + ")";
 			}
 			return result;
 		}
 
 		public Field SmallerThanOrEqual(object value)
 		{
-			Field obj = this;
-			Field result = new Field(null, false, obj.TableName);
+			Field result = new Field(null, false, this.TableName);
 			if (!(value is DateTime))
 			{
 				value = Field.ToSqlValue(value);
@@ -325,45 +234,23 @@ namespace Moon.Orm
 			{
 				if (DBFactory.DefaultDB.DBType == DatabasesType.ACCESS)
 				{
-					result.WhereContent = string.Concat(new object[]
-					{
-						"(",
-						obj.WhereContent,
-						d.ar(676953736),
-						value,
-						d.ar(676953821)
-					});
+					result.WhereContent = "(" + this.WhereContent + d.ar(676953736) + value + d.ar(676953821);
 				}
 				else
 				{
-					result.WhereContent = string.Concat(new object[]
-					{
-						"(",
-						obj.WhereContent,
-						d.ar(676953730),
-						value,
-						"'"
-					});
+					result.WhereContent = "(" + this.WhereContent + d.ar(676953730) + value + "'";
 				}
 			}
 			else
 			{
-				result.WhereContent = string.Concat(new object[]
-				{
-					"(",
-					obj.WhereContent,
-					" <= ",
-					value,
-					")"
-				});
+				result.WhereContent = "(" + this.WhereContent + " <= " + value + ")";
 			}
 			return result;
 		}
 
 		public Field SmallerThanOrEqual(object value,DatabasesType dbType)
 		{
-			Field obj = this;
-			Field result = new Field(null, false, obj.TableName);
+			Field result = new Field(null, false, this.TableName);
 			if (!(value is DateTime))
 			{
 				value = Field.ToSqlValue(value);
@@ -372,37 +259,16 @@ namespace Moon.Orm
 			{
 				if (dbType == DatabasesType.ACCESS)
 				{
-					result.WhereContent = string.Concat(new object[]
-					{
-						"(",
-						obj.WhereContent,
-						d.ar(676953736),
-						value,
-						d.ar(676953821)
-					});
+					result.WhereContent = "(" + this.WhereContent + d.ar(676953736) + value + d.ar(676953821);
 				}
 				else
 				{
-					result.WhereContent = string.Concat(new object[]
-					{
-						"(",
-						obj.WhereContent,
-						d.ar(676953730),
-						value,
-						"'"
-					});
+					result.WhereContent = "(" + this.WhereContent + d.ar(676953730) + value + "'";
 				}
 			}
 			else
 			{
-				result.WhereContent = string.Concat(new object[]
-				{
-					"(",
-					obj.WhereContent,
-					" <= ",
-					value,
-					")"
-				});
+				result.WhereContent = "(" + this.WhereContent + " <= " + value + ")";
 			}
 			return result;
 		}
@@ -410,32 +276,24 @@ namespace Moon.Orm
 
 		public Field Equal(object value)
 		{
-			Field obj = this;
-			Field result = new Field(null, false, obj.TableName);
+			Field result = new Field(null, false, this.TableName);
 			if (value is long)
 			{
-				result.WhereContent = "(" + obj.WhereContent + " = " + value + ")";
+				result.WhereContent = "(" + this.WhereContent + " = " + value + ")";
 			}
 			else if (value is int)
 			{
-				result.WhereContent = "(" + obj.WhereContent + " = " + value + ")";
+				result.WhereContent = "(" + this.WhereContent + " = " + value + ")";
 			}
 			else if (value is short)
 			{
-				result.WhereContent = "(" + obj.WhereContent + " = " + value + ")";
+				result.WhereContent = "(" + this.WhereContent + " = " + value + ")";
 			}
 			else if (value is bool)
 			{
 				if (DBFactory.DefaultDB.DBType == DatabasesType.PostgreSql)
 				{
-					result.WhereContent = string.Concat(new object[]
-					{
-						"(",
-						obj.WhereContent,
-						" = ",
-						value.ToString().ToLower(),
-						")"
-					});
+					result.WhereContent = "(" + this.WhereContent + " = " + value.ToString().ToLower() + ")";
 				}
 				else
 				{
@@ -444,57 +302,49 @@ namespace Moon.Orm
 					{
 						num = 1;
 					}
-					result.WhereContent = "(" + obj.WhereContent + " = " + num + ")";
+					result.WhereContent = "(" + this.WhereContent + " = " + num + ")";
 				}
 			}
 			else if (value is string)
 			{
 				value = DBFactory.DefaultDB.ToSimplieSafe(value.ToString());
-				result.WhereContent = "(" + obj.WhereContent + d.ar(676953788) + value + "'";
+				result.WhereContent = "(" + this.WhereContent + d.ar(676953788) + value + "'";
 			}
 			else if (value == null)
 			{
-				result.WhereContent = "(" + obj.WhereContent + d.ar(676947474);
+				result.WhereContent = "(" + this.WhereContent + d.ar(676947474);
 			}
 			else if (DBFactory.DefaultDB.DBType == DatabasesType.ACCESS)
 			{
-				result.WhereContent = "(" + obj.WhereContent + d.ar(676938067) + DBFactory.DefaultDB.ToSimplieSafe(Convert.ToString(value)) + d.ar(676953821);
+				result.WhereContent = "(" + this.WhereContent + d.ar(676938067) + DBFactory.DefaultDB.ToSimplieSafe(Convert.ToString(value)) + d.ar(676953821);
 			}
 			else
 			{
-				result.WhereContent = "(" + obj.WhereContent + d.ar(676953788) + DBFactory.DefaultDB.ToSimplieSafe(Convert.ToString(value)) + "'";
+				result.WhereContent = "(" + this.WhereContent + d.ar(676953788) + DBFactory.DefaultDB.ToSimplieSafe(Convert.ToString(value)) + "'";
 			}
 			return result;
 		}
 
 		public Field NotEqual(object value)
 		{
-			Field obj = this;
-			Field result = new Field(null, false, obj.TableName);
+			Field result = new Field(null, false, this.TableName);
 			if (value is long)
 			{
-				result.WhereContent = "(" + obj.WhereContent + " <> " + value + ")";
+				result.WhereContent = "(" + this.WhereContent + " <> " + value + ")";
 			}
 			else if (value is int)
 			{
-				result.WhereContent = "(" + obj.WhereContent + " <> " + value + ")";
+				result.WhereContent = "(" + this.WhereContent + " <> " + value + ")";
 			}
 			else if (value is short)
 			{
-				result.WhereContent = "(" + obj.WhereContent + " <> " + value + ")";
+				result.WhereContent = "(" + this.WhereContent + " <> " + value + ")";
 			}
 			else if (value is bool)
 			{
 				if (DBFactory.DefaultDB.DBType == DatabasesType.PostgreSql)
 				{
-					result.WhereContent = string.Concat(new object[]
-					{
-						"(",
-						obj.WhereContent,
-						" <> ",
-						value.ToString().ToLower(),
-						")"
-					});
+					result.WhereContent = "(" + this.WhereContent + " <> " + value.ToString().ToLower() + ")";
 				}
 				else
 				{
@@ -503,122 +353,81 @@ namespace Moon.Orm
 					{
 						num = 1;
 					}
-					result.WhereContent = "(" + obj.WhereContent + " <> " + num + ")";
+					result.WhereContent = "(" + this.WhereContent + " <> " + num + ")";
 				}
 			}
 			else if (value is string)
 			{
 				value = DBFactory.DefaultDB.ToSimplieSafe(value.ToString());
-				result.WhereContent = "(" + obj.WhereContent + d.ar(676938053) + value + "'";
+				result.WhereContent = "(" + this.WhereContent + d.ar(676938053) + value + "'";
 			}
 			else if (value == null)
 			{
-				result.WhereContent = "(" + obj.WhereContent + " is not null)";
+				result.WhereContent = "(" + this.WhereContent + " is not null)";
 			}
 			else if (DBFactory.DefaultDB.DBType == DatabasesType.ACCESS)
 			{
-				result.WhereContent = "(" + obj.WhereContent + d.ar(676938111) + DBFactory.DefaultDB.ToSimplieSafe(Convert.ToString(value)) + d.ar(676953821);
+				result.WhereContent = "(" + this.WhereContent + d.ar(676938111) + DBFactory.DefaultDB.ToSimplieSafe(Convert.ToString(value)) + d.ar(676953821);
 			}
 			else
 			{
-				result.WhereContent = "(" + obj.WhereContent + d.ar(676938053) + DBFactory.DefaultDB.ToSimplieSafe(Convert.ToString(value)) + "'";
+				result.WhereContent = "(" + this.WhereContent + d.ar(676938053) + DBFactory.DefaultDB.ToSimplieSafe(Convert.ToString(value)) + "'";
 			}
 			return result;
 		}
 
 		public Field Equal(Field condition)
 		{
-			Field obj = this;
-			return new Field(null, false, obj.TableName)
+			return new Field(null, false, this.TableName)
 			{
-				WhereContent = string.Concat(new string[]
-				{
-					"(",
-					obj.WhereContent,
-					" = ",
-					condition.WhereContent,
-					")"
-				})
+				WhereContent = "(" + this.WhereContent + " = " + condition.WhereContent + ")"
 			};
 		}
 
 		public Field OrderBy(Field value,bool isDESC)
 		{
-			Field obj = this;
 			string text = " DESC";
 			if (!isDESC)
 			{
 				text = " ASC";
 			}
-			return new Field(null, false, obj.TableName)
+			return new Field(null, false, this.TableName)
 			{
-				WhereContent = string.Concat(new string[]
-				{
-					"(",
-					obj.WhereContent,
-					"," ,
-					value.WhereContent,
-					text
-				})
+				WhereContent = "(" + this.WhereContent + "," + value.WhereContent + text
 			};
 		}
 
 		public Field Or(Field condition)
 		{
-			Field obj = this;
-			return new Field(null, false, obj.TableName)
+			return new Field(null, false, this.TableName)
 			{
-				WhereContent = string.Concat(new string[]
-				{
-					"(",
-					obj.WhereContent,
-					" or ",
-					condition.WhereContent,
-					")"
-				})
+				WhereContent = "(" + this.WhereContent + " or " + condition.WhereContent + ")"
 			};
 		}
 
 		public Field OrWithBrackets(Field condition)
 		{
-			Field obj = this;
-			Field result = new Field(null, false, obj.TableName)
+			Field result = new Field(null, false, this.TableName)
 			{
-				WhereContent = string.Concat(new string[]
-				{
-					"(",
-					obj.WhereContent,
-					" or ",
-					condition.WhereContent,
-					")"
-				})
+				WhereContent = "(" + this.WhereContent + " or " + condition.WhereContent + ")"
 			};
-			result.TableName = obj.TableName;
+			result.TableName = this.TableName;
 			return result;
 		}
 
 		public Field NotEqual(Field condition)
 		{
-			Field obj = this;
-			Field result = new Field(null, false, obj.TableName)
+			Field result = new Field(null, false, this.TableName)
 			{
-				WhereContent = string.Concat(new string[]
-				{
-					"(",
-					obj.WhereContent,
-					" <> ",
-					condition.WhereContent,
-					")"
-				})
+				WhereContent = "(" + this.WhereContent + " <> " + condition.WhereContent + ")"
 			};
-			result.TableName = obj.TableName;
+			result.TableName = this.TableName;
 			return result;
 		}
 
 		public Field BiggerThanOrEqual(object value)
 		{
-			Field obj = this;
-			Field result = new Field(null, false, obj.TableName);
+			Field result = new Field(null, false, this.TableName);
 			if (!(value is DateTime))
 			{
 				value = Field.ToSqlValue(value);
@@ -627,46 +436,24 @@ namespace Moon.Orm
 			{
 				if (DBFactory.DefaultDB.DBType == DatabasesType.ACCESS)
 				{
-					result.WhereContent = string.Concat(new object[]
-					{
-						"(",
-						obj.WhereContent,
-						d.ar(676938201),
-						value,
-						d.ar(676953821)
-					});
+					result.WhereContent = "(" + this.WhereContent + d.ar(676938201) + value + d.ar(676953821);
 				}
 				else
 				{
-					result.WhereContent = string.Concat(new object[]
-					{
-						"(",
-						obj.WhereContent,
-						d.ar(676938195),
-						value,
-						"'"
-					});
+					result.WhereContent = "(" + this.WhereContent + d.ar(676938195) + value + "'";
 				}
 			}
 			else
 			{
-				result.WhereContent = string.Concat(new object[]
-				{
-					"(",
-					obj.WhereContent,
-					" >= ",
-					value,
-					")"
-				});
+				result.WhereContent = "(" + this.WhereContent + " >= " + value + ")";
 			}
-			result.TableName = obj.TableName;
+			result.TableName = this.TableName;
 			return result;
 		}
 
 		public Field BiggerThanOrEqual(object value,DatabasesType dbType)
 		{
-			Field obj = this;
-			Field result = new Field(null, false, obj.TableName);
+			Field result = new Field(null, false, this.TableName);
 			if (!(value is DateTime))
 			{
 				value = Field.ToSqlValue(value);
@@ -675,85 +462,41 @@ namespace Moon.Orm
 			{
 				if (dbType == DatabasesType.ACCESS)
 				{
-					result.WhereContent = string.Concat(new object[]
-					{
-						"(",
-						obj.WhereContent,
-						d.ar(676938201),
-						value,
-						d.ar(676953821)
-					});
+					result.WhereContent = "(" + this.WhereContent + d.ar(676938201) + value + d.ar(676953821);
 				}
 				else
 				{
-					result.WhereContent = string.Concat(new object[]
-					{
-						"(",
-						obj.WhereContent,
-						d.ar(676938195),
-						value,
-						"'"
-					});
+					result.WhereContent = "(" + this.WhereContent + d.ar(676938195) + value + "'";
 				}
 			}
 			else
 			{
-				result.WhereContent = string.Concat(new object[]
-				{
-					"(",
-					obj.WhereContent,
-					" >= ",
-					value,
-					")"
-				});
+				result.WhereContent = "(" + this.WhereContent + " >= " + value + ")";
 			}
 			return result;
 		}
 
 		public Field And(Field condition)
 		{
-			Field obj = this;
-			return new Field(null, false, obj.TableName)
+			return new Field(null, false, this.TableName)
 			{
-				WhereContent = string.Concat(new string[]
-				{
-					"(",
-					obj.WhereContent,
-					" and ",
-					condition.WhereContent,
-					")"
-				})
+				WhereContent = "(" + this.WhereContent + " and " + condition.WhereContent + ")"
 			};
 		}
 
 		public Field AndWithBrackets(Field value)
 		{
-			Field obj = this;
-			return new Field(null, false, obj.TableName)
+			return new Field(null, false, this.TableName)
 			{
-				WhereContent = string.Concat(new string[]
-				{
-					"(",
-					obj.WhereContent,
-					" and ",
-					value.WhereContent,
-					")"
-				})
+				WhereContent = "(" + this.WhereContent + " and " + value.WhereContent + ")"
 			};
 		}
 
 		public Field In(Field condition)
 		{
-			Field obj = this;
-			return new Field(null, false, obj.TableName)
+			return new Field(null, false, this.TableName)
 			{
-				WhereContent = string.Concat(new string[]
-				{
-					obj.WhereContent,
-					" in (",
-					condition.WhereContent,
-					")"
-				})
+				WhereContent = this.WhereContent + " in (" + condition.WhereContent + ")"
 			};
 		}
 
@@ -774,10 +517,9 @@ namespace Moon.Orm
 				text = text + "'" + safe + "',";
 			}
 			text = text.Substring(0, text.Length - 1);
-			Field obj = this;
-			return new Field("In", false, obj.TableName)
+			return new Field("In", false, this.TableName)
 			{
-				WhereContent = obj.WhereContent + " in (" + text + ")"
+				WhereContent = this.WhereContent + " in (" + text + ")"
 			};
 		}
 
@@ -793,10 +535,9 @@ namespace Moon.Orm
 				text = text + num + ",";
 			}
 			text = text.Substring(0, text.Length - 1);
-			Field obj = this;
-			return new Field("In", false, obj.TableName)
+			return new Field("In", false, this.TableName)
 			{
-				WhereContent = obj.WhereContent + " in (" + text + ")"
+				WhereContent = this.WhereContent + " in (" + text + ")"
 			};
 		}
 
@@ -812,26 +553,16 @@ namespace Moon.Orm
 				text = text + num + ",";
 			}
 			text = text.Substring(0, text.Length - 1);
-			Field obj = this;
-			return new Field(null, false, obj.TableName)
+			return new Field(null, false, this.TableName)
 			{
-				WhereContent = obj.WhereContent + " in (" + text + ")"
+				WhereContent = this.WhereContent + " in (" + text + ")"
 			};
 		}
 
 		public Field SelectWhere(Field onlyMark)
 		{
-			Field obj = this;
-			string whereContent = string.Concat(new string[]
-			{
-				"SELECT ",
-				obj.T_FieldName,
-				" FROM ",
-				obj.TableName,
-				" WHERE ",
-				onlyMark.WhereContent
-			});
-			return new Field(null, false, obj.TableName)
+			string whereContent = "SELECT " + this.T_FieldName + " FROM " + this.TableName + " WHERE " + onlyMark.WhereContent;
+			return new Field(null, false, this.TableName)
 			{
 				WhereContent = whereContent
 			};
