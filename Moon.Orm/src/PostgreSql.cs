@@ -71,12 +71,11 @@ namespace Moon.Orm
             int startIndex = int.Parse(request.QueryString["startIndex"]);
             int endIndex = int.Parse(request.QueryString["endIndex"]);
 
-            long fromIndex = sumCount - startIndex + 1, fromIndex01 = sumCount - endIndex + 1;
-            long takeCount = fromIndex - fromIndex01 + 1;
+            long fromIndex = sumCount - startIndex + 1, toIndex = sumCount - endIndex + 1;
 
             string sql = "select * from " + primaryKey.TableName
                             + " where " + onlyMark.WhereContent
-                            + " and " + primaryKey.FieldName + " >= " + fromIndex01
+                            + " and " + primaryKey.FieldName + " >= " + toIndex
                             + " and " + primaryKey.FieldName + " <= " + fromIndex
                             + " order by " + primaryKey.FieldName + " desc;";
             DBFactory.CurrentSql = sql;
@@ -125,13 +124,12 @@ namespace Moon.Orm
             string sqls = "select max(" + primaryKey.FieldName + ") from " + primaryKey.TableName + " where " + WhereChecker.ToSafeString(onlyMark.WhereContent);
 
             long sumCount = System.Convert.ToInt64(this.GetFirstData(sqls));
-            long fromIndex = sumCount - startIndex + 1, fromIndex01 = sumCount - endIndex + 1;
-            long takeCount = fromIndex - fromIndex01 + 1;
+            long fromIndex = sumCount - startIndex + 1, toIndex = sumCount - endIndex + 1;
 
             //数据库分页SQL
             string sql = "select * from " + primaryKey.TableName
                             + " where " + onlyMark.WhereContent
-                            + " and " + primaryKey.FieldName + " >= " + fromIndex01
+                            + " and " + primaryKey.FieldName + " >= " + toIndex
                             + " and " + primaryKey.FieldName + " <= " + fromIndex
                             + " order by " + primaryKey.FieldName + " desc;";
             DBFactory.CurrentSql = sql;
@@ -166,10 +164,9 @@ namespace Moon.Orm
             string sqls = "select max(" + primaryKey.FieldName + ") from (" + sqlsYorTempTable + ") as t;";
 
             long sumCount = System.Convert.ToInt64(this.GetFirstData(sqls));
-            long fromIndex = sumCount - startIndex + 1, fromIndex01 = sumCount - endIndex + 1;
-            long takeCount = fromIndex - fromIndex01 + 1;
+            long fromIndex = sumCount - startIndex + 1, toIndex = sumCount - endIndex + 1;
 
-            string sql = "select * from (" + sqlsYorTempTable + ") as t where " + primaryKey.FieldName + ">=" + fromIndex01
+            string sql = "select * from (" + sqlsYorTempTable + ") as t where " + primaryKey.FieldName + ">=" + toIndex
                             + " and " + primaryKey.FieldName + "<=" + fromIndex + " order by " + primaryKey.FieldName + " desc";
             DBFactory.CurrentSql = sql;
             //数据库访问开始
@@ -476,12 +473,11 @@ namespace Moon.Orm
             int startIndex = int.Parse(request.QueryString["startIndex"]);
             int endIndex = int.Parse(request.QueryString["endIndex"]);
 
-            long fromIndex = sumCount - startIndex + 1, fromIndex01 = sumCount - endIndex + 1;
-            long takeCount = fromIndex - fromIndex01 + 1;
+            long fromIndex = sumCount - startIndex + 1, toIndex = sumCount - endIndex + 1;
 
             string sql = "select * from " + primaryKey.TableName
                             + " where " + condition.WhereContent
-                            + " and " + primaryKey.FieldName + " >= " + fromIndex01
+                            + " and " + primaryKey.FieldName + " >= " + toIndex
                             + " and " + primaryKey.FieldName + " <= " + fromIndex
                             + " order by " + primaryKey.FieldName + " desc;";
             DBFactory.CurrentSql = sql;
@@ -559,10 +555,9 @@ namespace Moon.Orm
             string sqls = "select max(" + primaryKey.FieldName + ") from (" + sqlsForTempTable + ") as t;";
 
             long sumCount = System.Convert.ToInt64(this.GetFirstData(sqls, conn));
-            long fromIndex = sumCount - startIndex + 1, fromIndex01 = sumCount - endIndex + 1;
-            long takeCount = fromIndex - fromIndex01 + 1;
+            long fromIndex = sumCount - startIndex + 1, toIndex = sumCount - endIndex + 1;
 
-            string sql = "select * from (" + sqlsForTempTable + ") as t where " + primaryKey.FieldName + ">=" + fromIndex01
+            string sql = "select * from (" + sqlsForTempTable + ") as t where " + primaryKey.FieldName + ">=" + toIndex
                             + " and " + primaryKey.FieldName + "<=" + fromIndex + " order by " + primaryKey.FieldName + " desc";
             DBFactory.CurrentSql = sql;
             //数据库访问开始
@@ -596,13 +591,12 @@ namespace Moon.Orm
             string sqls = "select max(" + primaryKey.FieldName + ") from " + primaryKey.TableName + " where " + WhereChecker.ToSafeString(condition.WhereContent);
 
             long sumCount = Convert.ToInt64(this.GetFirstData(sqls, conn));
-            long fromIndex = sumCount - startIndex + 1, fromIndex01 = sumCount - endIndex + 1;
-            long takeCount = fromIndex - fromIndex01 + 1;
+            long fromIndex = sumCount - startIndex + 1, toIndex = sumCount - endIndex + 1;
 
             //数据库分页SQL
             string sql = "select * from " + primaryKey.TableName
                             + " where " + condition.WhereContent
-                            + " and " + primaryKey.FieldName + " >= " + fromIndex01
+                            + " and " + primaryKey.FieldName + " >= " + toIndex
                             + " and " + primaryKey.FieldName + " <= " + fromIndex
                             + " order by " + primaryKey.FieldName + " desc;";
             DBFactory.CurrentSql = sql;
